@@ -73,7 +73,7 @@ namespace Coral
 			}
 			else if (type == BulletType.Shockwave)
 			{
-				Color color = new Color(255, 255, 255, (byte)(Global.random.Next(256)));
+				Color color = new Color((byte)255, (byte)255, (byte)255, (byte)(Global.random.Next(256)));
 				int angleDegrees = Global.random.Next(360);
 				Global.spriteBatch.Draw(Tex.pulseEffect, new Rectangle((int)position.X, (int)position.Y, 48, 48), null, color, -angleDegrees * MathHelper.Pi / 180, new Vector2(32), SpriteEffects.None, 0);
 			}

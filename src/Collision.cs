@@ -105,7 +105,7 @@ namespace Coral {
         }
 
         // return true if a collision occurred
-        public static bool PointCollision(ref Vector2 position, ref Vector2 velocity, float bounce) {
+        public static bool PointCollision(ref Vector2 position, ref Vector2 velocity, float bounce = 0.5f) {
             bool collision = false;
 
             // position + velocity is the way it want to move

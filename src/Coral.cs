@@ -617,7 +617,9 @@ namespace Coral
         /// </summary>
         public static void MainThread()
         {
+#if XBOX
             Thread.CurrentThread.SetProcessorAffinity(new int[] { 4 });
+#endif
             Tail tail = null;
             int i;
             bool waiting = false;

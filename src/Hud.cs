@@ -23,7 +23,7 @@ namespace Coral {
 			}
 			int y = Camera.titleArea.Top;
 			int left = Camera.titleArea.Left;
-			PlayerDC player = World.player;
+			Player player = World.player;
 
 			DrawProgressIconic(new Vector2((float) left, (float) (y)), Tex.globeHealth, Color.White, player.health, player.healthMax);
 			// Right aligned: each 20 points of manaMax takes 48 pixels, so 100 mana starts 240
@@ -37,7 +37,7 @@ namespace Coral {
 			if (Lighting.lightScalar > 0.0f) {
 				// Sun opacity follows the light level, 0.5 giving alpha 127.
 				byte color = (byte) (Lighting.lightScalar * 255.0f);
-				Global.spriteBatch.Draw(Tex.sunMoon, new Rectangle(924, Camera.titleArea.Top, 72, 72), new Rectangle(0, 0, 72, 72), new Color(255, 255, 255, color));
+				Global.spriteBatch.Draw(Tex.sunMoon, new Rectangle(924, Camera.titleArea.Top, 72, 72), new Rectangle(0, 0, 72, 72), new Color((byte) 255, (byte) 255, (byte) 255, color));
 			}
 
 			//Scroll through tutorial steps.
@@ -156,7 +156,7 @@ namespace Coral {
 		public static void DrawHighlighted(string text, Vector2 position, Color color, float scale) {
 			// The shadow is drawn first, 2 pixels down and right, in black with the text's alpha
 			// so it fades with it.
-			Global.spriteBatch.DrawString(Global.font1, text, position + new Vector2(2, 2), new Color(0, 0, 0, color.A), 0f, new Vector2(0, 0), scale, SpriteEffects.None, 0.5f);
+			Global.spriteBatch.DrawString(Global.font1, text, position + new Vector2(2, 2), new Color((byte) 0, (byte) 0, (byte) 0, color.A), 0f, new Vector2(0, 0), scale, SpriteEffects.None, 0.5f);
 			Global.spriteBatch.DrawString(Global.font1, text, position, color, 0f, new Vector2(0, 0), scale, SpriteEffects.None, 0.5f);
 		}
 

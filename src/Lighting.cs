@@ -28,6 +28,7 @@ namespace Coral
             }
         }
         public static bool lightingActive = false;
+        public static BlendState shadowBlend = new BlendState { ColorSourceBlend = Blend.DestinationColor, AlphaSourceBlend = Blend.DestinationColor, ColorDestinationBlend = Blend.SourceColor, AlphaDestinationBlend = Blend.SourceColor };
         public static float effectAlpha = 0;
 
 		public static void Initialize()
@@ -38,8 +39,8 @@ namespace Coral
                 Global.graphics.GraphicsDevice, 
                 pp.BackBufferWidth, 
                 pp.BackBufferHeight, 
-                1, 
-                Global.graphics.GraphicsDevice.DisplayMode.Format);
+                false, 
+                Global.graphics.GraphicsDevice.DisplayMode.Format, DepthFormat.None);
 
 		}
 
@@ -51,13 +52,10 @@ namespace Coral
 		    if (Menu.active)
 		        return;
 
-            Global.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
-
             // Multiplicative blend: result = dest*src + src*dest = 2*src*dest, so a shadow-map
             // texel of 128 leaves the scene unchanged, darker texels dim it and brighter ones
             // lighten it up to double.
-            Global.graphics.GraphicsDevice.RenderState.SourceBlend = Blend.DestinationColor;
-		    Global.graphics.GraphicsDevice.RenderState.DestinationBlend = Blend.SourceColor;
+            Global.spriteBatch.Begin(SpriteSortMode.Immediate, shadowBlend);
 
             Global.spriteBatch.Draw(Lighting.shadowMap, new Rectangle(0, 0, pp.BackBufferWidth, pp.BackBufferHeight), Color.White);
 
@@ -121,7 +119,7 @@ namespace Coral
             Global.spriteBatch.Draw(Tex.lightItem,
                 new Rectangle((int)position.X - 400, (int)position.Y - 400, 800, 800),
                 new Color((byte)(red[index % maxColors] * 255),
-                            (byte)(green[index % maxColors] * 255), 0,
+                            (byte)(green[index % maxColors] * 255), (byte)0,
                             (byte)(alpha[index % maxColors] * effectAlpha)));
         }
 
@@ -129,7 +127,7 @@ namespace Coral
         {
             Global.spriteBatch.Draw(Tex.lightItem,
                 new Rectangle((int)position.X - 400, (int)position.Y - 400, 800, 800),
-                new Color(0,
+                new Color((byte)0,
                             (byte)(green[index % maxColors] * 255),
                             (byte)(red[index % maxColors] * 255),
                             (byte)(alpha[index % maxColors] * effectAlpha)));
@@ -159,12 +157,12 @@ namespace Coral
 
             byte b = (byte)(lightValue * lightScalar);
 
-            Global.graphics.GraphicsDevice.SetRenderTarget(0, Lighting.renderTarget);
+            Global.graphics.GraphicsDevice.SetRenderTarget(Lighting.renderTarget);
             Global.graphics.GraphicsDevice.Clear(new Color(b, b, b));
             
             int x, y;
 
-            Global.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None,
+            Global.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, null, null, null, null,
                 Camera.GetTransformationMatrix());
 
             Global.spriteBatch.Draw(Tex.lightBasic, new Rectangle((int)World.player.position.X - 900,
@@ -279,10 +277,9 @@ namespace Coral
 
             Global.spriteBatch.End();
 
-            Global.graphics.GraphicsDevice.SetRenderTarget(0, null);
-            // Fetched after unbinding the target, because XNA 3.1 requires the render target to be
-            // resolved before its texture is read.
-            Lighting.shadowMap = Lighting.renderTarget.GetTexture();
+            Global.graphics.GraphicsDevice.SetRenderTarget(null);
+            // The render target is itself the texture, read only once it is unbound.
+            Lighting.shadowMap = Lighting.renderTarget;
 		}
 
         public static void SetLightScalar()

@@ -185,7 +185,9 @@ namespace Coral {
         public static void MainThread() {
             // Pins this worker to hardware thread 3 so particle updates stay off the threads used
             // by the game loop and rendering.
+#if XBOX
             Thread.CurrentThread.SetProcessorAffinity(new int[1] {3});
+#endif
 
             // Runs forever and does one update pass over the pool per Process() call. Several
             // Process() calls made before the worker wakes merge into a single pass, because the

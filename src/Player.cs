@@ -102,7 +102,7 @@ namespace Coral
                         Tex.aimTarget,
                         new Rectangle((int)firePosition.X, (int)firePosition.Y, 64, 64),
                         null,
-                        new Color(255,255,0,(byte)((showTargetTimer*128)/showTargetSetpoint)),
+                        new Color((byte)255,(byte)255,(byte)0,(byte)((showTargetTimer*128)/showTargetSetpoint)),
                         -angle * (float)Math.PI / 180.0f,
                         new Vector2(-128, 32),
                         SpriteEffects.None,
@@ -130,7 +130,7 @@ namespace Coral
                 Tex.shield,
                 new Rectangle((int)b.X, (int)b.Y, 300, 150),
                 null,
-                new Color(128, 255, 255, (byte)(128f * newAlpha)),
+                new Color((byte)128, (byte)255, (byte)255, (byte)(128f * newAlpha)),
                 -shieldAngle * (float)Math.PI / 180.0f,
                 new Vector2(24, 64),
                 SpriteEffects.None,
@@ -868,7 +868,7 @@ namespace Coral
                 body.animateWings = Global.SeekValue(body.animateWings, morphTarget,  Global.moveAmount);
             }           
             
-            float amount = Global.angleLookup[((int)tail.segment[2].direction + 90) % 360];
+            Vector2 amount = Global.angleLookup[((int)tail.segment[2].direction + 90) % 360];
             for (i = 0; i < tail.numSegment; i++)
             {
                 // Lift fades along the tail from 1.0 at the head to 0.1 at the tail end.

@@ -22,11 +22,13 @@ namespace Coral
             }
             finally
             {
+#if XBOX
                 if (Global.threaded)
                 {
                     Global.particleThread.Abort();
                     Global.tailThread.Abort();
                 }
+#endif
             }
         }
     }

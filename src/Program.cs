@@ -324,14 +324,14 @@ namespace Coral
                 Global.spriteBatch.DrawString(Global.font1, "Keys:", new Vector2(x, y + 4), Color.White);
                 x += 120;
 
-                // The eight key slots are tinted with MapItem.KeyRed + i, so the eight key items
+                // The eight key slots are tinted with MapItem.Key1 + i, so the eight key items
                 // must be consecutive in MapItem. A missing key leaves a gap of 64 pixels, keeping
                 // every key in its own slot.
                 for (i = 0; i < 8; i++)
                 {
                     if (Profile.stats.hasKey[i])
                     {
-                        Global.spriteBatch.Draw(Tex.keyItem, new Vector2(x, y), World.GetKeyColor((MapItem)((int)MapItem.KeyRed + i)));
+                        Global.spriteBatch.Draw(Tex.keyItem, new Vector2(x, y), World.GetKeyColor((MapItem)((int)MapItem.Key1 + i)));
                     }
 
                     x += 64;
@@ -779,7 +779,7 @@ namespace Coral
                     // applied.
                     t = string.Format("{0}",text[i]);
 
-                    Global.spriteBatch.DrawString(Global.font1, t, new Vector2(x + 2, y + 2), new Color(0, 0, 0, color.A), 0, new Vector2(), scale, SpriteEffects.None, 0.5f);
+                    Global.spriteBatch.DrawString(Global.font1, t, new Vector2(x + 2, y + 2), new Color((byte)0, (byte)0, (byte)0, color.A), 0, new Vector2(), scale, SpriteEffects.None, 0.5f);
                     Global.spriteBatch.DrawString(Global.font1, t, new Vector2(x, y), color, 0, new Vector2(), scale, SpriteEffects.None, 0.5f);
 
                     x+=Global.font1.MeasureString(t).X*scale;

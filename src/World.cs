@@ -461,7 +461,7 @@ namespace Coral
                                         (ax + 256) % cols * tileSize, (ay + 256) % rows * World.tileSize, 
                                         World.tileSize,
                                         World.tileSize),
-                                        new Color(255, 255, 255, lightLevel1));
+                                        new Color((byte)255, (byte)255, (byte)255, lightLevel1));
                                 if (lightLevel2 > 0)
                                     Global.spriteBatch.Draw(texture,
                                         new Rectangle(ax * World.tileSize,
@@ -470,7 +470,7 @@ namespace Coral
                                         (ax + 257) % cols * tileSize, (ay + 256) % rows * World.tileSize,
                                         World.tileSize,
                                         World.tileSize),
-                                        new Color(255, 255, 255, lightLevel2));
+                                        new Color((byte)255, (byte)255, (byte)255, lightLevel2));
                                 if (lightLevel3 > 0)
                                     Global.spriteBatch.Draw(texture,
                                         new Rectangle(ax * World.tileSize,
@@ -479,7 +479,7 @@ namespace Coral
                                         (ax + 256) % cols * tileSize, (ay + 257) % rows * World.tileSize,
                                         World.tileSize,
                                         World.tileSize),
-                                        new Color(255, 255, 255, lightLevel3));
+                                        new Color((byte)255, (byte)255, (byte)255, lightLevel3));
                                 if (lightLevel4 > 0)
                                     Global.spriteBatch.Draw(texture,
                                         new Rectangle(ax * World.tileSize,
@@ -488,7 +488,7 @@ namespace Coral
                                         (ax + 257) % cols * tileSize, (ay + 257) % rows * World.tileSize,
                                         World.tileSize,
                                         World.tileSize),
-                                        new Color(255, 255, 255, lightLevel4));
+                                        new Color((byte)255, (byte)255, (byte)255, lightLevel4));
 
                                 // draw glow on top of lava
                                 if (!IsTileLava(ax, ay - 1))
@@ -515,7 +515,7 @@ namespace Coral
                                         (ax + 256) % cols * tileSize, (ay + 256) % rows * World.tileSize,
                                         World.tileSize,
                                         World.tileSize),
-                                        new Color(255, 255, 255, waterColor1));
+                                        new Color((byte)255, (byte)255, (byte)255, waterColor1));
                                 if (waterColor2 > 0)
                                     Global.spriteBatch.Draw(texture,
                                         new Rectangle(ax * World.tileSize,
@@ -524,7 +524,7 @@ namespace Coral
                                         (ax + 257) % cols * tileSize, (ay + 256) % rows * World.tileSize,
                                         World.tileSize,
                                         World.tileSize),
-                                        new Color(255, 255, 255, waterColor2));
+                                        new Color((byte)255, (byte)255, (byte)255, waterColor2));
                                 if (waterColor3 > 0)
                                     Global.spriteBatch.Draw(texture,
                                         new Rectangle(ax * World.tileSize,
@@ -533,7 +533,7 @@ namespace Coral
                                         (ax + 256) % cols * tileSize, (ay + 257) % rows * World.tileSize,
                                         World.tileSize,
                                         World.tileSize),
-                                        new Color(255, 255, 255, waterColor3));
+                                        new Color((byte)255, (byte)255, (byte)255, waterColor3));
                                 if (waterColor4 > 0)
                                     Global.spriteBatch.Draw(texture,
                                         new Rectangle(ax * World.tileSize,
@@ -542,7 +542,7 @@ namespace Coral
                                         (ax + 257) % cols * tileSize, (ay + 257) % rows * World.tileSize,
                                         World.tileSize,
                                         World.tileSize),
-                                        new Color(255, 255, 255, waterColor4));
+                                        new Color((byte)255, (byte)255, (byte)255, waterColor4));
 
                                 // draw cap on top of water that is in a pit
                                 // compared to Lava, this tests IsTileAir
@@ -2119,7 +2119,7 @@ namespace Coral
             int loadw;
             int loadh;
 
-            string filename = string.Format(@"Data\Level{0}.dat", World.onLevel);
+            string filename = Path.Combine(AppContext.BaseDirectory, "Data", string.Format("Level{0}.dat", World.onLevel));
 
             FileStream sr = null;
 
