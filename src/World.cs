@@ -2098,9 +2098,74 @@ namespace Coral
 
         // MAP I/O
 
+        /// <summary>
+        /// Writes the whole world in the format LoadLevel reads. The world is already 512x512, so
+        /// LoadLevel centres it at offset 0 and every tile and line comes back where it was. Only
+        /// active lines are written, since the editor deactivates removed ones. It returns false
+        /// only if the file cannot be opened.
+        /// </summary>
         public static bool SaveLevel()
         {
-            return false;
+            int i, x, y;
+            Tile atile;
+
+            FileStream sw = null;
+
+            try
+            {
+                sw = new FileStream(GetLevelFileName(), FileMode.Create, FileAccess.Write);
+            }
+            catch
+            {
+                return false;
+            }
+
+            BinaryWriter writer = new BinaryWriter(sw);
+
+            writer.Write(saveVersion);
+            writer.Write(World.width);
+            writer.Write(World.height);
+
+            for (y = 0; y < World.height; y++)
+            {
+                for (x = 0; x < World.width; x++)
+                {
+                    atile = World.tile[x, y];
+
+                    writer.Write((int)atile.block);
+                    writer.Write(Tex.GetTextureIndex(atile.texture));
+                    writer.Write((int)atile.breakable);
+                    writer.Write((int)atile.border);
+                    writer.Write((int)atile.item);
+                    writer.Write((int)atile.terrain);
+                }
+            }
+
+            writer.Write(GetActiveLineCount());
+            for (i = 0; i < numLine; i++)
+            {
+                if (!line[i].active)
+                    continue;
+
+                writer.Write((int)line[i].type);
+                writer.Write(line[i].point1.X);
+                writer.Write(line[i].point1.Y);
+                writer.Write(line[i].point2.X);
+                writer.Write(line[i].point2.Y);
+            }
+
+            writer.Close();
+            sw.Close();
+
+            return true;
+        }
+
+        /// <summary>
+        /// Levels live in the Data folder beside the game, wherever it is started from.
+        /// </summary>
+        public static string GetLevelFileName()
+        {
+            return Path.Combine(AppContext.BaseDirectory, "Data", string.Format("Level{0}.dat", World.onLevel));
         }
 
         /// <summary>
@@ -2119,7 +2184,7 @@ namespace Coral
             int loadw;
             int loadh;
 
-            string filename = Path.Combine(AppContext.BaseDirectory, "Data", string.Format("Level{0}.dat", World.onLevel));
+            string filename = GetLevelFileName();
 
             FileStream sr = null;
 
