@@ -34,7 +34,8 @@ namespace Coral
 		public void CreatePlayerBody()
 		{
 			// Part 0 is turned half a circle by Part.Update, so its sprite runs from the shoulder
-			// the other way. Render pass 0 is behind the torso, pass 1 in front of it.
+			// the other way. Render pass 0 is behind the torso, pass 1 in front of it. The arms
+			// turn at up to 480 degrees a second, so a raise shows within the second it lasts.
 			AddPart(Tex.bodyArm, -1, new Vector2(36, 8), new Vector2(4, 8), 1);
 			AddPart(Tex.bodyArm, -1, new Vector2(4, 8), new Vector2(36, 8), 0);
 			AddPart(Tex.bodyArmLower, 0, new Vector2(4, 6), new Vector2(36, 6), 1);
@@ -52,6 +53,7 @@ namespace Coral
 			apart.massBasePos = massBasePos;
 			apart.renderPass = renderPass;
 			apart.seekRotation = 90;
+			apart.rotationSpeed = 8;
 			apart.Init();
 			part[numPart++] = apart;
 		}
