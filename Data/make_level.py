@@ -49,8 +49,7 @@ item(66, 58, "Zombie")
 item(68, 58, "PortalRed")
 
 lines = [(2, 8 * 64, 52 * 64, 14 * 64, 52 * 64),      # Grass ledge
-         (3, 24 * 64, 50 * 64, 32 * 64, 48 * 64),     # Log ramp
-         (2, 1 * 64, 59 * 64, 53 * 64, 59 * 64)]      # Grass along the floor
+         (3, 24 * 64, 50 * 64, 32 * 64, 48 * 64)]     # Log ramp
 
 out = struct.pack("<iii", 1, W, H)
 for y in range(H):
