@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -18,7 +20,12 @@ namespace Coral
 		public ExceptionGame(Exception e)
 		{
 			exception = e;
+			// MonoGame (DesktopGL) deletes the disposed game's GL context on this game's first
+			// frame, after its window and display are gone, which crashes; it is left undeleted.
+			((List<IntPtr>)typeof(GraphicsDevice).GetField("_disposeContexts", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 			graphics = new GraphicsDeviceManager(this);
+			graphics.PreferredBackBufferWidth = CoralGame.windowWidth;
+			graphics.PreferredBackBufferHeight = CoralGame.windowHeight;
 			Content.RootDirectory = "Content";
 		}
 
