@@ -19,7 +19,7 @@ namespace Coral.Tests
 		public void BodyFollowsTheHeadAndArmsRaiseWhenFiring()
 		{
 			game.StartPlay();
-			game.Frames(2);
+			game.Quiet();
 
 			Vector2 shift = new Vector2(320, -192);
 			Vector2 before = game.Run(() =>
@@ -35,11 +35,12 @@ namespace Coral.Tests
 				}
 				return World.player.body.anchor;
 			});
-			game.Frames(1);
-			game.Run(() => Assert.InRange(Vector2.Distance(World.player.body.anchor - before, shift), 0, 40));
+			game.Frames(2);
+			game.Run(() => Assert.InRange(Vector2.Distance(World.player.body.anchor - before, shift), 0, 1));
 
 			game.Run(() =>
 			{
+				Menu.CloseMenu();
 				GameFixture.Hold(Keys.LeftControl);
 				World.player.Update();
 				Assert.Equal(115, World.player.body.part[0].seekRotation);

@@ -18,6 +18,7 @@ namespace Coral.Tests
 		[Fact]
 		public void SavedLevelLoadsBackWithTheEdits()
 		{
+			game.Quiet();
 			game.Run(() =>
 			{
 				string file = World.GetLevelFileName();

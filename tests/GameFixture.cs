@@ -19,7 +19,12 @@ namespace Coral.Tests
 	{
 		readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
 
-		class StepRunner : GameComponent
+		/// <summary>
+		/// Frames the game has drawn.
+		/// </summary>
+		static int draws;
+
+		class StepRunner : DrawableGameComponent
 		{
 			readonly BlockingCollection<Action> work;
 
@@ -33,6 +38,11 @@ namespace Coral.Tests
 				Action action;
 				if (work.TryTake(out action))
 					action();
+			}
+
+			public override void Draw(GameTime gameTime)
+			{
+				draws++;
 			}
 		}
 
@@ -86,10 +96,26 @@ namespace Coral.Tests
 			Run(() => { action(); return 0; });
 		}
 
+		/// <summary>
+		/// Waits until the game has updated and drawn this many more frames.
+		/// </summary>
 		public void Frames(int count)
 		{
-			for (int i = 0; i < count; i++)
-				Run(() => { });
+			int target = Run(() => draws) + count;
+			while (Run(() => draws) < target)
+			{
+			}
+		}
+
+		/// <summary>
+		/// Leaves the pause menu open for a few frames, as the game does, so the game loop stops
+		/// stepping the world and the tail thread has finished its last sweep: the test can then
+		/// place the player without the physics moving it meanwhile.
+		/// </summary>
+		public void Quiet()
+		{
+			Run(() => Menu.ShowMenu(MenuType.Pause));
+			Frames(3);
 		}
 
 		/// <summary>

@@ -28,11 +28,13 @@ namespace Coral.Tests
 		public void CollectedItemsAndSpawnComeBackAfterSaveAndLoad()
 		{
 			game.StartPlay();
+			game.Quiet();
 			game.Run(() =>
 			{
 				// The shipped level has a coin at (218, 282) and the red key at (240, 282).
 				World.player.tail.segment[0].position = new Vector2(218 * 64 + 32, 282 * 64 + 32);
-				World.player.tail.segment[1].position = new Vector2(240 * 64 + 32, 282 * 64 + 32);
+				World.player.ProcessBody();
+				World.player.tail.segment[0].position = new Vector2(240 * 64 + 32, 282 * 64 + 32);
 				World.player.ProcessBody();
 				Assert.Equal(1, Profile.stats.coins);
 				Profile.stats.spawnX = 230;
