@@ -48,7 +48,7 @@ namespace Coral.Tests
 
 		public GameFixture()
 		{
-			Environment.SetEnvironmentVariable("STORAGE_ROOT", Path.Combine(Path.GetTempPath(), "coral-tests-" + Guid.NewGuid().ToString("N")));
+			FreshStorage();
 			Thread thread = new Thread(() =>
 			{
 				Program.game.Components.Add(new StepRunner(Program.game, work));
@@ -105,6 +105,14 @@ namespace Coral.Tests
 			while (Run(() => draws) < target)
 			{
 			}
+		}
+
+		/// <summary>
+		/// Points the storage device at a new, empty folder.
+		/// </summary>
+		public static void FreshStorage()
+		{
+			Environment.SetEnvironmentVariable("STORAGE_ROOT", Path.Combine(Path.GetTempPath(), "coral-tests-" + Guid.NewGuid().ToString("N")));
 		}
 
 		/// <summary>

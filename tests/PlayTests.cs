@@ -17,7 +17,7 @@ namespace Coral.Tests
 		public PlayTests(GameFixture game)
 		{
 			this.game = game;
-			Environment.SetEnvironmentVariable("STORAGE_ROOT", Path.Combine(Path.GetTempPath(), "coral-tests-" + Guid.NewGuid().ToString("N")));
+			GameFixture.FreshStorage();
 			game.StartPlay();
 		}
 

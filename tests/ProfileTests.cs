@@ -13,7 +13,7 @@ namespace Coral.Tests
 		public ProfileTests(GameFixture game)
 		{
 			this.game = game;
-			Environment.SetEnvironmentVariable("STORAGE_ROOT", Path.Combine(Path.GetTempPath(), "coral-tests-" + Guid.NewGuid().ToString("N")));
+			GameFixture.FreshStorage();
 		}
 
 		static void Load()
