@@ -81,19 +81,14 @@ namespace Coral {
                 return false;
             }
             Vector2 moveVector1 = position1 - tempPosition1;
-            // A zero push on either circle (ratio 0 or 1) leaves no axis to normalize, so the
-            // collision is reported without a bounce.
-            if (moveVector1 == Vector2.Zero) {
-                return true;
-            }
             Vector2 moveVector2 = position2 - tempPosition2;
-            if (moveVector2 == Vector2.Zero) {
-                return true;
-            }
             oldPosition1 += moveVector1;
             oldPosition2 += moveVector2;
             Vector2 v1 = position1 - oldPosition1;
             Vector2 v2 = position2 - oldPosition2;
+            // The two pushes point opposite ways, so their difference gives the axis even when
+            // one circle is not pushed (ratio 0 or 1).
+            moveVector1 -= moveVector2;
             moveVector1.Normalize();
             float d1 = Vector2.Dot(moveVector1, v1);
             float d2 = Vector2.Dot(moveVector1, v2);
@@ -186,7 +181,7 @@ namespace Coral {
             tile = World.GetTile(tileX, tileY);
             if (tile == null) {
                 // Off-map positions below the map or past the left or right edge become solid.
-                // Positions above the map keep whatever block value the scratch tile last held.
+                // Positions above the map are open sky.
                 tile = tempTile;
                 if (tileY >= World.height) {
                     tile.block = MapBlock.Yes;
@@ -194,6 +189,8 @@ namespace Coral {
                     tile.block = MapBlock.Yes;
                 } else if (tileX >= World.width) {
                     tile.block = MapBlock.Yes;
+                } else {
+                    tile.block = MapBlock.No;
                 }
             }
 
@@ -381,10 +378,11 @@ namespace Coral {
                 int distanceX = checkX - checkMidTileX;
                 int distanceY = checkY - checkMidTileY;
                 // 1024 is 32 squared: a post is a solid 32-pixel-radius disc centred in its tile.
-                // Points outside the disc still fall through to the tile's blocked flag.
+                // Points outside the disc are open.
                 if (((distanceX * distanceX) + (distanceY * distanceY)) < 1024) {
                     return true;
                 }
+                return false;
             }
 
             // normal tile collision?
@@ -721,8 +719,8 @@ namespace Coral {
             if (intersection) {
                 v = position - result;
                 p1 = v.Length();
-                // Always true for a length, so a zero length still divides and yields NaN.
-                if (p1 >= 0.0f) {
+                // A centre exactly on the line has no direction to push along.
+                if (p1 > 0.0f) {
                     v /= p1;
                     d = radius - p1;
                     position += v * d;

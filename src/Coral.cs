@@ -643,6 +643,9 @@ namespace Coral
 
                 for (i = 0; i < tail.numSegment; i++)
                 {
+                    // Constraints also moves the previous segment, so its lock is taken first,
+                    // in the same ascending order as Draw.
+                    lock (tail.segment[Math.Max(i - 1, 0)].locker)
                     lock (tail.segment[i].locker)
                     {
                         tail.segment[i].Constraints();

@@ -495,8 +495,8 @@ namespace Coral
                     Editor.ExportWaypoints();
                 }
 
-                // Keys 1 to 6 switch paint channels 0 to 5 in the order PaintTile uses: texture,
-                // block, breakable, border, item, terrain. This order differs from the HUD labels.
+                // Keys 1 to 6 switch paint channels 0 to 5 in the order of the HUD rows: texture,
+                // border, block, breakable, item, terrain.
                 if (Global.KeyPressed(Keys.D1) == true)
                 {
                     Editor.paintActive[0] = !Editor.paintActive[0];
@@ -1072,15 +1072,15 @@ namespace Coral
             {
                 tile.texture = Editor.paintTexture;
             }
-            if (Editor.paintActive[1] == true)
+            if (Editor.paintActive[2] == true)
             {
                 tile.block = Editor.paintBlock;
             }
-            if (Editor.paintActive[2] == true)
+            if (Editor.paintActive[3] == true)
             {
                 tile.breakable = Editor.paintBreakable;
             }
-            if (Editor.paintActive[3] == true)
+            if (Editor.paintActive[1] == true)
             {
                 tile.border = Editor.paintBorder;
             }
@@ -1112,15 +1112,15 @@ namespace Coral
             {
                 Editor.paintTexture = tile.texture;
             }
-            if (Editor.paintActive[1] == true)
+            if (Editor.paintActive[2] == true)
             {
                 Editor.paintBlock = tile.block;
             }
-            if (Editor.paintActive[2] == true)
+            if (Editor.paintActive[3] == true)
             {
                 Editor.paintBreakable = tile.breakable;
             }
-            if (Editor.paintActive[3] == true)
+            if (Editor.paintActive[1] == true)
             {
                 Editor.paintBorder = tile.border;
             }
@@ -1153,8 +1153,8 @@ namespace Coral
 
         /// <summary>
         /// Draws the editor HUD. Text is larger and more spaced, and the screen is dimmed, while
-        /// the property menu is open. "()" marks an active paint channel. The HUD row order differs
-        /// from the index order used by paintActive.
+        /// the property menu is open. "()" marks an active paint channel. The HUD rows follow the
+        /// index order used by paintActive.
         /// </summary>
         public static void DrawHud()
         {
@@ -1530,8 +1530,7 @@ namespace Coral
 
         /// <summary>
         /// Writes one line, "x,y - Name", for each key tile that is not Locked and for each Amulet
-        /// tile. The tiles are scanned row by row. Because the file is opened with OpenOrCreate and
-        /// no truncation, text from a longer earlier file can remain after the new content.
+        /// tile. The tiles are scanned row by row. An earlier export file is replaced.
         /// </summary>
         public static void ExportWaypoints()
         {
@@ -1541,7 +1540,7 @@ namespace Coral
             System.IO.FileStream f;
             System.IO.StreamWriter sw;
 
-            f = System.IO.File.Open("CoralExport.txt", System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+            f = System.IO.File.Open("CoralExport.txt", System.IO.FileMode.Create, System.IO.FileAccess.Write);
             sw = new System.IO.StreamWriter(f);
 
             sw.WriteLine("------");

@@ -551,11 +551,11 @@ namespace Coral
 			}
 			else if (rotation >= 270)
 			{
-				rotation = 270 + (rotation - 270) * (1f + factor);
+				rotation = 270 + (rotation - 270) * (1f - factor);
 			}
 			else if (rotation >= 180)
 			{
-				rotation = 270 - (270 - rotation) * (1f + factor);
+				rotation = 270 - (270 - rotation) * (1f - factor);
 			}
 			else // <= 180
 			{

@@ -70,7 +70,8 @@ namespace Coral {
 		public static string FormatNumber(int value) {
 			string output = "";
 			// Gives at most four digits; larger values are capped at 9999. Leading digits are only
-			// added when reached, so 42 gives "42", not "0042".
+			// added when reached, so 42 gives "42", not "0042"; inner zeros stay, so 1005 gives
+			// "1005".
 			if (value > 9999) {
 				return "9999";
 			}
@@ -78,11 +79,11 @@ namespace Coral {
 				output += (char) ('0' + (value / 1000));
 				value %= 1000;
 			}
-			if (value >= 100) {
+			if (value >= 100 || output.Length > 0) {
 				output += (char) ('0' + (value / 100));
 				value %= 100;
 			}
-			if (value >= 10) {
+			if (value >= 10 || output.Length > 0) {
 				output += (char) ('0' + (value / 10));
 				value %= 10;
 			}

@@ -234,10 +234,9 @@ namespace Coral
                     if (tile == null)
                         continue;
 
-                    // Only lava surfaces (no lava above) glow. GetTile(x, y - 1) is dereferenced
-                    // without a null check.
+                    // Only lava surfaces (no lava above, or the top row) glow.
                     if (tile.terrain == MapTerrain.Lava &&
-                        World.GetTile(x, y - 1).terrain != MapTerrain.Lava)
+                        (World.GetTile(x, y - 1) == null || World.GetTile(x, y - 1).terrain != MapTerrain.Lava))
                     {
                         // Thins the lights to every fourth column plus a pseudo-random quarter of
                         // the others, to limit overdraw.

@@ -1432,11 +1432,11 @@ namespace Coral
             mob.type = MobType.Bubble;
             mob.radius = radius;
             mob.radiusInt = (int)radius;
-            mob.position = position;
+            mob.position = this.position;
             mob.oldPosition = oldPosition;
             // Both halves move apart by the same offset on position and oldPosition, so they keep
             // the original velocity.
-            position += offset * radius;
+            this.position += offset * radius;
             oldPosition += offset * radius;
             mob.position -= offset * radius;
             mob.oldPosition -= offset * radius;

@@ -438,8 +438,7 @@ namespace Coral {
             }
             byte iAlpha = (byte) (alpha * 255);
             if (value > 0.875) {
-                // This branch passes alpha as a float and does not use iAlpha.
-                return new Color((float) primary.R, (float) primary.G, (float) primary.B, alpha);
+                return new Color(primary.R, primary.G, primary.B, iAlpha);
             }
             if (value > 0.625) { //primary to yellow
                 float progress = (value - 0.625f) / 0.25f;

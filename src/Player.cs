@@ -706,10 +706,10 @@ namespace Coral
                 cellY = (int)(seg.position.Y / 64);
                 if (World.GetTile(cellX, cellY, out tile))
                 {
-                    // This returns from the whole method, so the first activated tile under any
-                    // segment stops pickups for every later segment in that frame.
+                    // An activated tile under this segment has nothing left to pick up; later
+                    // segments are still checked.
                     if (tile.activated)
-                        return;
+                        continue;
 
                     // Health and mana pickups are taken only when below maximum, so at full value
                     // they stay on the map.

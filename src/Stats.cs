@@ -144,7 +144,7 @@ namespace Coral
 			skillRank[(int)skill]++;
 			skillPoints -= cost;
 			
-			return false;
+			return true;
 		}
 
 		public bool DowngradeSkill(Skills skill)
@@ -160,7 +160,7 @@ namespace Coral
 			//get cost
 			cost = (skillRank[(int)skill]) * 5;
 			skillPoints += cost;
-			return false;
+			return true;
 		}
 
 		public void Write(BinaryWriter stream)

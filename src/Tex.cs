@@ -179,7 +179,7 @@ namespace Coral
         /// Set only as the last step of LoadThread, after the textures, the lookup arrays and the
         /// level are all in place. A reader that sees true can use all of them.
         /// </summary>
-        public static bool loaded = false;
+        public static volatile bool loaded = false;
 
         /// <summary>
         /// Loads the two title-screen images synchronously so the title can show at once. The rest

@@ -1819,9 +1819,6 @@ namespace Coral
         {
             int index;
 
-            if (numMob == maxMob)
-                return -1;
-
             // try and find an inactive mob else grab the next mob and increase total count
             for (index = 0; index < numMob; index++)
                 if (World.mob[index].active == false)
@@ -1865,9 +1862,6 @@ namespace Coral
         // if none exists grab the next one and extend total count
         public static int CreateBullet()
         {
-            if (numBullet == maxBullet)
-                return -1;
-
             int index;
 
             // try and find an inactive bullet else grab the next bullet and increase total count

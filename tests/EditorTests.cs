@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace Coral.Tests
@@ -18,6 +19,7 @@ namespace Coral.Tests
 		[Fact]
 		public void SavedLevelLoadsBackWithTheEdits()
 		{
+			game.StartPlay();
 			game.Quiet();
 			game.Run(() =>
 			{
@@ -33,7 +35,7 @@ namespace Coral.Tests
 
 					for (int i = 0; i < Editor.paintActive.Length; i++)
 						Editor.paintActive[i] = false;
-					Editor.paintActive[0] = Editor.paintActive[1] = true;
+					Editor.paintActive[0] = Editor.paintActive[2] = true;
 					Editor.paintTexture = Tex.water;
 					Editor.paintBlock = MapBlock.Yes;
 					Editor.PaintTile(230, 270);
@@ -62,6 +64,46 @@ namespace Coral.Tests
 				{
 					File.WriteAllBytes(file, shipped);
 					World.LoadLevel();
+				}
+			});
+		}
+
+		[Fact]
+		public void MenuRowToggleSwitchesThatRowsChannel()
+		{
+			game.StartPlay();
+			game.Quiet();
+			game.Run(() =>
+			{
+				Tile tile = World.tile[230, 270];
+				MapBlock block = tile.block;
+				TileBorder border = tile.border;
+				try
+				{
+					for (int i = 0; i < Editor.paintActive.Length; i++)
+						Editor.paintActive[i] = false;
+					Editor.paintActive[1] = Editor.paintActive[2] = true;
+					Editor.first = false;
+					Editor.menuActive = true;
+					Editor.selection = 1;
+					GameFixture.Hold();
+					World.player.lastGamePadState = new GamePadState();
+					World.player.gamePadState = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.Y);
+					Editor.Update(World.player);
+					Assert.False(Editor.paintActive[1]);
+
+					Editor.paintBorder = TileBorder.ShadeBlack;
+					Editor.paintBlock = MapBlock.Yes;
+					Editor.PaintTile(230, 270);
+					Assert.Equal(border, tile.border);
+					Assert.Equal(MapBlock.Yes, tile.block);
+				}
+				finally
+				{
+					Editor.menuActive = false;
+					World.player.gamePadState = new GamePadState();
+					tile.block = block;
+					tile.border = border;
 				}
 			});
 		}

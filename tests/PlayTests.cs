@@ -34,8 +34,12 @@ namespace Coral.Tests
 		[Fact]
 		public void ActivatingTheBluePortalSetsTheSpawnAndSaves()
 		{
+			// The head starts on the edge of the portal's reach: it is put next to the portal.
+			game.Quiet();
 			game.Run(() =>
 			{
+				Segment head = World.player.tail.segment[0];
+				head.position = head.oldPosition = new Vector2(214 * 64 + 32, 281 * 64 + 32);
 				Profile.stats.spawnX = 0;
 				Press(Keys.Y);
 				Assert.Equal(214, Profile.stats.spawnX);
@@ -99,6 +103,13 @@ namespace Coral.Tests
 				World.nighttime = false;
 				Lighting.lightScalar = 1;
 			});
+		}
+
+		[Fact]
+		public void HudNumbersKeepTheirInnerZeros()
+		{
+			Assert.Equal("1005", Hud.FormatNumber(1005));
+			Assert.Equal("105", Hud.FormatNumber(105));
 		}
 
 		[Fact]
