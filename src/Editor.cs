@@ -2,6 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System;
+using System.IO;
 
 namespace Coral
 {
@@ -1537,11 +1538,11 @@ namespace Coral
             int x, y;
             Tile t;
             string s;
-            System.IO.FileStream f;
-            System.IO.StreamWriter sw;
+            FileStream f;
+            StreamWriter sw;
 
-            f = System.IO.File.Open("CoralExport.txt", System.IO.FileMode.Create, System.IO.FileAccess.Write);
-            sw = new System.IO.StreamWriter(f);
+            f = File.Open("CoralExport.txt", FileMode.Create, FileAccess.Write);
+            sw = new StreamWriter(f);
 
             sw.WriteLine("------");
 

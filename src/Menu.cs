@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 
@@ -67,10 +66,10 @@ namespace Coral
         {
             switch (type)
             {
-                case Coral.MenuType.Pause: DrawPause(); break;
-                case Coral.MenuType.Campaign: DrawCampaign(); break;
-                case Coral.MenuType.Title: DrawTitle(); break;
-                case Coral.MenuType.Story: DrawStory(); break;
+                case MenuType.Pause: DrawPause(); break;
+                case MenuType.Campaign: DrawCampaign(); break;
+                case MenuType.Title: DrawTitle(); break;
+                case MenuType.Story: DrawStory(); break;
             }
 
             Hud.ShowMessage();
@@ -856,7 +855,7 @@ namespace Coral
                 }
             }
 
-            if (Global.keyboardState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.A))
+            if (Global.keyboardState.IsKeyDown(Keys.A))
             {
                 Global.controlPlayer = 0;
                 pressed = true;
@@ -1004,7 +1003,7 @@ namespace Coral
             lastPressDown = pressDown;
             lastPressStart = pressStart;
 
-            if (gamePadState.Buttons.A == ButtonState.Pressed || Global.keyboardState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.A))
+            if (gamePadState.Buttons.A == ButtonState.Pressed || Global.keyboardState.IsKeyDown(Keys.A))
             {
                 pressNext = true;
             }
@@ -1015,7 +1014,7 @@ namespace Coral
             
             // Back is folded into pressBack, so on the pause menu the Back button closes it just
             // like B.
-            if (gamePadState.Buttons.B == ButtonState.Pressed || gamePadState.Buttons.Back == ButtonState.Pressed || Global.keyboardState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.B))
+            if (gamePadState.Buttons.B == ButtonState.Pressed || gamePadState.Buttons.Back == ButtonState.Pressed || Global.keyboardState.IsKeyDown(Keys.B))
             {
                 pressBack = true;
             }
@@ -1024,7 +1023,7 @@ namespace Coral
                 pressBack = false;
             }
 
-            if (gamePadState.Buttons.Start == ButtonState.Pressed || Global.keyboardState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.Z))
+            if (gamePadState.Buttons.Start == ButtonState.Pressed || Global.keyboardState.IsKeyDown(Keys.Z))
             {
                 pressStart = true;
             }
@@ -1033,7 +1032,7 @@ namespace Coral
                 pressStart = false;
             }
 
-            if(gamePadState.ThumbSticks.Left.X<-0.75f || gamePadState.DPad.Left==ButtonState.Pressed || Global.keyboardState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.Left))
+            if(gamePadState.ThumbSticks.Left.X<-0.75f || gamePadState.DPad.Left==ButtonState.Pressed || Global.keyboardState.IsKeyDown(Keys.Left))
             {
                  pressLeft = true;
             }
@@ -1042,7 +1041,7 @@ namespace Coral
                 pressLeft = false;
             }
 
-            if (gamePadState.ThumbSticks.Left.X > 0.75f || gamePadState.DPad.Right == ButtonState.Pressed || Global.keyboardState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.Right))
+            if (gamePadState.ThumbSticks.Left.X > 0.75f || gamePadState.DPad.Right == ButtonState.Pressed || Global.keyboardState.IsKeyDown(Keys.Right))
             {
                  pressRight = true;
             }
@@ -1051,7 +1050,7 @@ namespace Coral
                 pressRight = false;
             }
 
-            if (gamePadState.ThumbSticks.Left.Y < -0.75f || gamePadState.DPad.Down == ButtonState.Pressed || Global.keyboardState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.Down))
+            if (gamePadState.ThumbSticks.Left.Y < -0.75f || gamePadState.DPad.Down == ButtonState.Pressed || Global.keyboardState.IsKeyDown(Keys.Down))
             {
                  pressDown = true;
             }
@@ -1060,7 +1059,7 @@ namespace Coral
                  pressDown = false;
             }
 
-            if (gamePadState.ThumbSticks.Left.Y > 0.75f || gamePadState.DPad.Up == ButtonState.Pressed || Global.keyboardState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.Up))
+            if (gamePadState.ThumbSticks.Left.Y > 0.75f || gamePadState.DPad.Up == ButtonState.Pressed || Global.keyboardState.IsKeyDown(Keys.Up))
             {
                 pressUp = true;
             }
@@ -1210,11 +1209,11 @@ namespace Coral
             float speed = 300;
 
             scrollText += gamePadState.ThumbSticks.Left.Y * Global.moveAmount * speed;
-            if (Global.keyboardState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.Up) || gamePadState.DPad.Up==ButtonState.Pressed)
+            if (Global.keyboardState.IsKeyDown(Keys.Up) || gamePadState.DPad.Up==ButtonState.Pressed)
             {
                 scrollText += Global.moveAmount * speed;
             }
-            if(Global.keyboardState.IsKeyDown(Microsoft.Xna.Framework.Input.Keys.Down) || gamePadState.DPad.Down==ButtonState.Pressed)
+            if(Global.keyboardState.IsKeyDown(Keys.Down) || gamePadState.DPad.Down==ButtonState.Pressed)
             {
                 scrollText -= Global.moveAmount * speed;
             }

@@ -1,4 +1,4 @@
-using System;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Threading;
 using Microsoft.Xna.Framework.Content;
@@ -168,7 +168,7 @@ namespace Coral
         /// </summary>
         public static Texture2D[] textureArray = new Texture2D[maxTexture];
         public static string[] textureName = new string[maxTexture];
-        public static Microsoft.Xna.Framework.Color[] textureColor = new Microsoft.Xna.Framework.Color[maxTexture];
+        public static Color[] textureColor = new Color[maxTexture];
 
         /// <summary>
         /// The thread is created once, in the static initializer, and a Thread can only be started
@@ -204,7 +204,7 @@ namespace Coral
             // SetProcessorAffinity takes a hardware thread index. This pins the loader to hardware
             // thread 5.
 #if XBOX
-            System.Threading.Thread.CurrentThread.SetProcessorAffinity(new int[] { 5 });
+            Thread.CurrentThread.SetProcessorAffinity(new int[] { 5 });
 #endif
 
             ContentManager aLoader = Program.game.Content;
@@ -363,30 +363,30 @@ namespace Coral
         {
             // Slot 0 stands for "no texture". Because it stores null, GetTextureIndex(null)
             // returns 0 and GetTextureName(null) returns "{null}".
-            RegisterTexture(null, "{null}", Microsoft.Xna.Framework.Color.Black);
-            RegisterTexture(stoneBrown, "StoneBrown", Microsoft.Xna.Framework.Color.Tan);
-            RegisterTexture(dirtBrown, "DirtBrown", Microsoft.Xna.Framework.Color.Brown);
-            RegisterTexture(brickSand, "BrickSand", Microsoft.Xna.Framework.Color.Tan);
-            RegisterTexture(lavaGreen, "LavaGreen", Microsoft.Xna.Framework.Color.Lime);
-            RegisterTexture(lavaRed, "LavaRed", Microsoft.Xna.Framework.Color.Red);
-            RegisterTexture(brickSandCrumple, "BrickSandCrumple", Microsoft.Xna.Framework.Color.Salmon);
+            RegisterTexture(null, "{null}", Color.Black);
+            RegisterTexture(stoneBrown, "StoneBrown", Color.Tan);
+            RegisterTexture(dirtBrown, "DirtBrown", Color.Brown);
+            RegisterTexture(brickSand, "BrickSand", Color.Tan);
+            RegisterTexture(lavaGreen, "LavaGreen", Color.Lime);
+            RegisterTexture(lavaRed, "LavaRed", Color.Red);
+            RegisterTexture(brickSandCrumple, "BrickSandCrumple", Color.Salmon);
             // The grassTex texture is registered under the name "Grass", not "GrassTex". Name
             // lookups see "Grass".
-            RegisterTexture(grassTex, "Grass", Microsoft.Xna.Framework.Color.Green);
-            RegisterTexture(water, "Water", Microsoft.Xna.Framework.Color.Blue);
-            RegisterTexture(postStone, "PostStone", Microsoft.Xna.Framework.Color.Tan);
-            RegisterTexture(stoneBrownBevel, "StoneBrownBevel", Microsoft.Xna.Framework.Color.Tan);
-            RegisterTexture(glass, "Glass", Microsoft.Xna.Framework.Color.Cyan);
+            RegisterTexture(grassTex, "Grass", Color.Green);
+            RegisterTexture(water, "Water", Color.Blue);
+            RegisterTexture(postStone, "PostStone", Color.Tan);
+            RegisterTexture(stoneBrownBevel, "StoneBrownBevel", Color.Tan);
+            RegisterTexture(glass, "Glass", Color.Cyan);
             // Vine's colour is built from RGB values (128, 255, 0) instead of using a named
             // colour.
-            RegisterTexture(vine, "Vine", new Microsoft.Xna.Framework.Color(128, 255, 0));
+            RegisterTexture(vine, "Vine", new Color(128, 255, 0));
         }
 
         /// <summary>
         /// Appends one entry at index numTexture and then advances the count. It does not check for
         /// duplicates, so a texture registered twice keeps both slots.
         /// </summary>
-        public static void RegisterTexture(Texture2D texture, string name, Microsoft.Xna.Framework.Color color)
+        public static void RegisterTexture(Texture2D texture, string name, Color color)
         {
             textureArray[numTexture] = texture;
             textureName[numTexture] = name;
