@@ -23,10 +23,10 @@ namespace Coral {
 			int left = Camera.titleArea.Left;
 			Player player = World.player;
 
-			DrawProgressIconic(new Vector2((float) left, (float) (y)), Tex.globeHealth, Color.White, player.health, player.healthMax);
+			DrawProgressIconic(new Vector2(left, y), Tex.globeHealth, Color.White, player.health, player.healthMax);
 			// Right aligned: each 20 points of manaMax takes 48 pixels, so 100 mana starts 240
 			// pixels left of the right edge.
-			DrawProgressIconic(new Vector2((float) Camera.titleArea.Right - (player.manaMax * 48f / 20f), (float) (y)), Tex.globeMana, Color.White, player.mana, player.manaMax);
+			DrawProgressIconic(new Vector2(Camera.titleArea.Right - (player.manaMax * 48f / 20f), y), Tex.globeMana, Color.White, player.mana, player.manaMax);
 
 			//Moon and sun.
 			if (Lighting.lightScalar < 1.0f) {

@@ -566,15 +566,15 @@ namespace Coral
                             // takes the lighter tint whatever its block.
                             if(tile.block==MapBlock.No && tile.texture!=Tex.stoneBrown && tile.texture!=Tex.dirtBrown || tile.breakable==MapBreak.Dirt)
                             {
-                                v.R = (byte)(((int)v.R) * 2 / 3);
-                                v.G = (byte)(((int)v.G) * 2 / 3);
-                                v.B = (byte)(((int)v.B) * 2 / 3);
+                                v.R = (byte)(v.R * 2 / 3);
+                                v.G = (byte)(v.G * 2 / 3);
+                                v.B = (byte)(v.B * 2 / 3);
                             }
                             else
                             {
-                                v.R = (byte)(((int)v.R) / 4);
-                                v.G = (byte)(((int)v.G) / 4);
-                                v.B = (byte)(((int)v.B) / 4);
+                                v.R = (byte)(v.R / 4);
+                                v.G = (byte)(v.G / 4);
+                                v.B = (byte)(v.B / 4);
                             }
 
                             mapColor[y*512+x]=v;
@@ -638,8 +638,8 @@ namespace Coral
                 {
                     // Tile coordinates are scaled from 512 to the on-screen size. For example,
                     // with size 800, tile 256 lands 400 pixels from the map's corner.
-                    x = (int)((float)x * (float)size / 512);
-                    y = (int)((float)y * (float)size / 512);
+                    x = (int)((float)x * size / 512);
+                    y = (int)((float)y * size / 512);
                     Global.spriteBatch.Draw(Tex.marker, new Rectangle(sx + x, sy + y, 16, 16), null, vobj, 0, new Vector2(7, 7), SpriteEffects.None, 0);
                     break;
                 }

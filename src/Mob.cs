@@ -631,7 +631,7 @@ namespace Coral
                 {
                     // A random wander point up to 8 tiles (512 pixels) away on each axis. A new
                     // one is chosen every 6 seconds while no player is targeted.
-                    target.position = position + new Vector2((float)(Global.random.Next(17) - 8) * 64.0f, (float)(Global.random.Next(17) - 8) * 64.0f);
+                    target.position = position + new Vector2((Global.random.Next(17) - 8) * 64.0f, (Global.random.Next(17) - 8) * 64.0f);
                     targetTimer = 6.0f;
                 }
                 targetTimer -= Global.moveAmount;
@@ -710,7 +710,7 @@ namespace Coral
             {
                 if (targetTimer <= 0.0f)
                 {
-                    target.position = position + new Vector2((float)(Global.random.Next(17) - 8) * 64.0f, (float)(Global.random.Next(17) - 8) * 64.0f);
+                    target.position = position + new Vector2((Global.random.Next(17) - 8) * 64.0f, (Global.random.Next(17) - 8) * 64.0f);
                     targetTimer = 6.0f;
                 }
                 targetTimer -= Global.moveAmount;
@@ -768,7 +768,7 @@ namespace Coral
             {
                 if(targetTimer <= 0.0f)
                 {
-                    target.position = position + new Vector2((float)(Global.random.Next(17) - 8) * 64.0f, (float)(Global.random.Next(17) - 8) * 64.0f);
+                    target.position = position + new Vector2((Global.random.Next(17) - 8) * 64.0f, (Global.random.Next(17) - 8) * 64.0f);
                     targetTimer = 6.0f;
                 }
                 targetTimer -= Global.moveAmount;
@@ -822,7 +822,7 @@ namespace Coral
             // fire only within 15 and 7.5 degrees of the target respectively.
             direction = Global.SeekRotationNatural(direction, ref directionVelocity, targetDirection, 1.0f);
 
-            if (found && Global.AngleDifference((float)direction, targetDirection) < 15.0f)
+            if (found && Global.AngleDifference(direction, targetDirection) < 15.0f)
             {
                 FireBullet(16.0f);
             }
@@ -850,7 +850,7 @@ namespace Coral
 
             direction = Global.SeekRotationNatural(direction, ref directionVelocity, targetDirection, 2.0f);
 
-            if (found && Global.AngleDifference((float)direction, targetDirection) < 7.5f)
+            if (found && Global.AngleDifference(direction, targetDirection) < 7.5f)
             {
                 FireMob(16.0f);
             }

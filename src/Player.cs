@@ -872,7 +872,7 @@ namespace Coral
             for (i = 0; i < tail.numSegment; i++)
             {
                 // Lift fades along the tail from 1.0 at the head to 0.1 at the tail end.
-                float forceAmount = 1.0f - (float)((float)i / (float)tail.numSegment) * 0.9f; 
+                float forceAmount = 1.0f - ((float)i / tail.numSegment) * 0.9f; 
                 tail.segment[i].forceAccum += new Vector2(0, -1) * 1200 * triggers * forceAmount;
             }
         }

@@ -757,7 +757,7 @@ namespace Coral
                             new Rectangle(ax * World.tileSize - 32,
                                 ay * World.tileSize - 32, tileSize * 2,
                                 tileSize * 2), new Rectangle((a % 4) * 128,
-                                (int)((float)(a) / (float)(4)) * 128, 128,
+                                (int)((float)a / 4) * 128, 128,
                                 128), color);
                     }
 
@@ -771,7 +771,7 @@ namespace Coral
                             new Rectangle(ax * World.tileSize - z / 2,
                                 ay * World.tileSize  - z / 2, z,
                                 z), new Rectangle((a % 4) * 128,
-                                (int)((float)(a) / (float)(4)) * 128, 128,
+                                (int)((float)a / 4) * 128, 128,
                                 128), color);
                     }
                 }
@@ -3021,8 +3021,8 @@ namespace Coral
                     {
                         for (k = -1; k <= 1; k++)
                         {
-                            tileX = (int)x + k;
-                            tileY = (int)y + j;
+                            tileX = x + k;
+                            tileY = y + j;
                             atile = World.GetTile(tileX, tileY);
 
                             if (atile != null)
