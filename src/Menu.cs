@@ -912,8 +912,6 @@ namespace Coral
         /// </summary>
         public static void UpdateCampaign()
         {
-            bool changed = false;
-
             UpdateMenuCommands();
             if (selection >= selectionsTotal) selection = 0;
 
@@ -934,8 +932,6 @@ namespace Coral
                     World.onLevel--;
                     if (World.onLevel < 1) World.onLevel = totalLevels;
                 }
-
-                changed = true;
             }
             if (pressRight && !lastPressRight)
             {
@@ -944,8 +940,6 @@ namespace Coral
                     World.onLevel++;
                     if (World.onLevel > totalLevels) World.onLevel = 1;
                 }
-
-                changed = true;
             }
             if (pressNext && !lastPressNext)
             {

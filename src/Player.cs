@@ -557,7 +557,6 @@ namespace Coral
             int i;
             Segment seg;
             bool nearHeat = false;
-            bool nearFrost = false;
 
             //== Breathe Fire, Ice ==
             
@@ -868,7 +867,6 @@ namespace Coral
                 body.animateWings = Global.SeekValue(body.animateWings, morphTarget,  Global.moveAmount);
             }           
             
-            Vector2 amount = Global.angleLookup[((int)tail.segment[2].direction + 90) % 360];
             for (i = 0; i < tail.numSegment; i++)
             {
                 // Lift fades along the tail from 1.0 at the head to 0.1 at the tail end.
