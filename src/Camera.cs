@@ -36,8 +36,8 @@ namespace Coral
         static public void Update()
         {
             Vector2 cameraTarget = new Vector2(0);
-            int mapWidth = 64 * World.width;
-            int mapHeight = 64 * World.height;
+            int mapWidth = World.tileSize * World.width;
+            int mapHeight = World.tileSize * World.height;
 
             if (Global.editorMode)
             {
@@ -118,17 +118,17 @@ namespace Coral
 
             if (Global.editorMode)
             {
-                if (cameraPosition.Y < -64)
-                    cameraPosition.Y = -64;
+                if (cameraPosition.Y < -World.tileSize)
+                    cameraPosition.Y = -World.tileSize;
                 // The editor allows one extra 64 pixel tile of margin on each side; the lower
                 // limit is the scaled map height plus one tile, minus the screen height.
-                float range = (World.height + 1) * 64 * cameraScale - screenHeight;
+                float range = (World.height + 1) * World.tileSize * cameraScale - screenHeight;
                 if (cameraPosition.Y >= range)
                     cameraPosition.Y = range - 1;
 
-                if (cameraPosition.X < -64)
-                    cameraPosition.X = -64;
-                range = (World.width + 1) * 64 * cameraScale - screenWidth;
+                if (cameraPosition.X < -World.tileSize)
+                    cameraPosition.X = -World.tileSize;
+                range = (World.width + 1) * World.tileSize * cameraScale - screenWidth;
                 if (cameraPosition.X > range)
                     cameraPosition.X = range;
             }
@@ -142,10 +142,10 @@ namespace Coral
             // Screen pixels are divided by the zoom and then by the 64 pixel tile size, with one
             // tile of padding on each side. The results are not clamped and can be negative or
             // past the map edge.
-            x1 = (int)(cameraPosition.X / cameraScale) / 64 - 1;
-            y1 = (int)(cameraPosition.Y / cameraScale) / 64 - 1;
-            x2 = (int)((cameraPosition.X + screenWidth) / cameraScale) / 64 + 1;
-            y2 = (int)((cameraPosition.Y + screenHeight) / cameraScale) / 64 + 1;
+            x1 = (int)(cameraPosition.X / cameraScale) / World.tileSize - 1;
+            y1 = (int)(cameraPosition.Y / cameraScale) / World.tileSize - 1;
+            x2 = (int)((cameraPosition.X + screenWidth) / cameraScale) / World.tileSize + 1;
+            y2 = (int)((cameraPosition.Y + screenHeight) / cameraScale) / World.tileSize + 1;
 
         }
 
@@ -185,8 +185,8 @@ namespace Coral
             // This gives a 0 to 1 fraction of how far the view has scrolled across the map. A map
             // no larger than the screen gives a zero or negative divisor, and the clamps below
             // then decide the result.
-            x = x / (World.width * 64 - screenWidth);
-            y = y / (World.height * 64 - screenHeight);
+            x = x / (World.width * World.tileSize - screenWidth);
+            y = y / (World.height * World.tileSize - screenHeight);
 
             if (x < 0)
                 x = 0;

@@ -170,8 +170,8 @@ namespace Coral {
             int checkY = (int)position.Y;
             // Integer division truncates toward zero, so negative coordinates would land in tile
             // 0. The decrements below shift them to -1 and beyond.
-            int tileX = checkX / 64;
-            int tileY = checkY / 64;
+            int tileX = checkX / World.tileSize;
+            int tileY = checkY / World.tileSize;
             if (position.X < 0) {
                 tileX--;
             }
@@ -213,8 +213,8 @@ namespace Coral {
             }
 
             // setup x and y tile edges...
-            float x1 = tileX * 64.0f;
-            float y1 = tileY * 64.0f;
+            float x1 = tileX * World.tileSize;
+            float y1 = tileY * World.tileSize;
 
             // check corner or bevel?
             bool corner = (tile.block == MapBlock.Post);
@@ -243,22 +243,22 @@ namespace Coral {
                     // For each flag, the bevel's diagonal runs between the two opposite corners
                     // and the normal points 45 degrees away from the filled triangle (0.7071068 is
                     // about 1/sqrt 2).
-                    triPoint = new Vector2(x1, y1 + 64.0f);
-                    tri2Point = new Vector2(x1 + 64.0f, y1);
+                    triPoint = new Vector2(x1, y1 + World.tileSize);
+                    tri2Point = new Vector2(x1 + World.tileSize, y1);
                     surfNormal = new Vector2(-0.7071068f, -0.7071068f);
                 }
                 if (tile.roundUR) {
                     triPoint = new Vector2(x1, y1);
-                    tri2Point = new Vector2(x1 + 64.0f, y1 + 64.0f);
+                    tri2Point = new Vector2(x1 + World.tileSize, y1 + World.tileSize);
                     surfNormal = new Vector2(0.7071068f, -0.7071068f);
                 }
                 if (tile.roundBR) {
-                    triPoint = new Vector2(x1 + 64.0f, y1);
-                    tri2Point = new Vector2(x1, y1 + 64.0f);
+                    triPoint = new Vector2(x1 + World.tileSize, y1);
+                    tri2Point = new Vector2(x1, y1 + World.tileSize);
                     surfNormal = new Vector2(0.7071068f, 0.7071068f);
                 }
                 if (tile.roundBL) {
-                    triPoint = new Vector2(x1 + 64.0f, y1 + 64.0f);
+                    triPoint = new Vector2(x1 + World.tileSize, y1 + World.tileSize);
                     tri2Point = new Vector2(x1, y1);
                     surfNormal = new Vector2(-0.7071068f, 0.7071068f);
                 }
@@ -299,7 +299,7 @@ namespace Coral {
                 xCollision = tileX;
                 yCollision = tileY;
                 collision = true;
-            } else if (oldPosition.Y >= y1 + 64.0f) {               // below
+            } else if (oldPosition.Y >= y1 + World.tileSize) {               // below
                 position.Y = oldPosition.Y;
                 velocity.Y -= velocity.Y * bounce;
                 surfNormal = new Vector2(0.0f, 1.0f);
@@ -313,7 +313,7 @@ namespace Coral {
                 xCollision = tileX;
                 yCollision = tileY;
                 collision = true;
-            } else if (oldPosition.X >= x1 + 64.0f) {               // right
+            } else if (oldPosition.X >= x1 + World.tileSize) {               // right
                 position.X = oldPosition.X;
                 velocity.X -= velocity.X * bounce;
                 surfNormal = new Vector2(1.0f, 0.0f);
@@ -362,8 +362,8 @@ namespace Coral {
             }
             int checkX = (int)point.X;
             int checkY = (int)point.Y;
-            int checkTileX = checkX / 64;
-            int checkTileY = checkY / 64;
+            int checkTileX = checkX / World.tileSize;
+            int checkTileY = checkY / World.tileSize;
             if (checkTileX < 0 || checkTileY < 0) {
                 return true;
             }
@@ -373,8 +373,8 @@ namespace Coral {
 
             // post collision?
             if (World.tile[checkTileX, checkTileY].block == MapBlock.Post) {
-                int checkMidTileX = (checkTileX * 64) + 32;
-                int checkMidTileY = (checkTileY * 64) + 32;
+                int checkMidTileX = (checkTileX * World.tileSize) + 32;
+                int checkMidTileY = (checkTileY * World.tileSize) + 32;
                 int distanceX = checkX - checkMidTileX;
                 int distanceY = checkY - checkMidTileY;
                 // 1024 is 32 squared: a post is a solid 32-pixel-radius disc centred in its tile.
@@ -405,10 +405,10 @@ namespace Coral {
             int checkCircleY = (int)position.Y;
 
             // handle negative numbers
-            int minX = (int)((position.X - radius)) / 64;
-            int minY = (int)((position.Y - radius)) / 64;
-            int maxX = (int)((position.X + radius)) / 64;
-            int maxY = (int)((position.Y + radius)) / 64;
+            int minX = (int)((position.X - radius)) / World.tileSize;
+            int minY = (int)((position.Y - radius)) / World.tileSize;
+            int maxX = (int)((position.X + radius)) / World.tileSize;
+            int maxY = (int)((position.Y + radius)) / World.tileSize;
             if (position.X - radius < 0.0f) {
                 minX--;
             }
@@ -438,8 +438,8 @@ namespace Coral {
                         tile = null;
                     }
 
-                    tileX = checkX * 64;
-                    tileY = checkY * 64;
+                    tileX = checkX * World.tileSize;
+                    tileY = checkY * World.tileSize;
 
                     corner = false;
                     if (tile != null) {
@@ -462,8 +462,8 @@ namespace Coral {
                         if (tile.block == MapBlock.Post || corner) {
                             // tileX and tileY are reused as the tile centre here. Both branches
                             // continue, so the stale centre values never reach the edge tests.
-                            tileX = (checkX * 64) + 32;
-                            tileY = (checkY * 64) + 32;
+                            tileX = (checkX * World.tileSize) + 32;
+                            tileY = (checkY * World.tileSize) + 32;
                             Vector2 collisionPoint = new Vector2(checkCircleX - tileX, checkCircleY - tileY);
 
                             // normalize collisionPoint
@@ -494,22 +494,22 @@ namespace Coral {
                             tri2Point = new Vector2((-1.0f), (-1.0f));
                             surfNormal = new Vector2((-1.0f), (-1.0f));
                             if (tile.roundUL) {
-                                triPoint = new Vector2((tileX), (tileY + 64));
-                                tri2Point = new Vector2((tileX + 64), (tileY));
+                                triPoint = new Vector2((tileX), (tileY + World.tileSize));
+                                tri2Point = new Vector2((tileX + World.tileSize), (tileY));
                                 surfNormal = new Vector2((-0.7071068f), (-0.7071068f));
                             }
                             if (tile.roundUR) {
                                 triPoint = new Vector2((tileX), (tileY));
-                                tri2Point = new Vector2((tileX + 64), (tileY + 64));
+                                tri2Point = new Vector2((tileX + World.tileSize), (tileY + World.tileSize));
                                 surfNormal = new Vector2((0.7071068f), (-0.7071068f));
                             }
                             if (tile.roundBR) {
-                                triPoint = new Vector2((tileX + 64), (tileY));
-                                tri2Point = new Vector2((tileX), (tileY + 64));
+                                triPoint = new Vector2((tileX + World.tileSize), (tileY));
+                                tri2Point = new Vector2((tileX), (tileY + World.tileSize));
                                 surfNormal = new Vector2((0.7071068f), (0.7071068f));
                             }
                             if (tile.roundBL) {
-                                triPoint = new Vector2((tileX + 64), (tileY + 64));
+                                triPoint = new Vector2((tileX + World.tileSize), (tileY + World.tileSize));
                                 tri2Point = new Vector2((tileX), (tileY));
                                 surfNormal = new Vector2((-0.7071068f), (0.7071068f));
                             }
@@ -529,7 +529,7 @@ namespace Coral {
                     }
 
                     // left collision
-                    if (checkCircleX < tileX && checkCircleX >= tileX - radiusInt && checkCircleY >= tileY && checkCircleY < tileY + 64) {
+                    if (checkCircleX < tileX && checkCircleX >= tileX - radiusInt && checkCircleY >= tileY && checkCircleY < tileY + World.tileSize) {
                         // Stores the raw distance from the centre to the edge rather than the
                         // overlap.
                         penetration = position.X - tileX;
@@ -545,9 +545,9 @@ namespace Coral {
                     }
 
                     // right collision
-                    if (checkCircleX > tileX + 64 && checkCircleX <= tileX + 64 + radiusInt && checkCircleY >= tileY && checkCircleY < tileY + 64) {
-                        penetration = tileX + 64 - position.X;
-                        position.X = tileX + 64 + radiusInt;
+                    if (checkCircleX > tileX + World.tileSize && checkCircleX <= tileX + World.tileSize + radiusInt && checkCircleY >= tileY && checkCircleY < tileY + World.tileSize) {
+                        penetration = tileX + World.tileSize - position.X;
+                        position.X = tileX + World.tileSize + radiusInt;
                         collision = true;
                         surfNormal = new Vector2(1.0f, 0.0f);
                         xCollision = Convert.ToInt32((checkX));
@@ -559,7 +559,7 @@ namespace Coral {
                     }
 
                     // top collision
-                    if (checkCircleY < tileY && checkCircleY >= tileY - radiusInt && checkCircleX >= tileX && checkCircleX < tileX + 64) {
+                    if (checkCircleY < tileY && checkCircleY >= tileY - radiusInt && checkCircleX >= tileX && checkCircleX < tileX + World.tileSize) {
                         penetration = position.Y - tileY;
                         position.Y = tileY - radiusInt;
                         collision = true;
@@ -573,9 +573,9 @@ namespace Coral {
                     }
 
                     // bottom collision
-                    if (checkCircleY > tileY + 64 && checkCircleY <= tileY + 64 + radiusInt && checkCircleX >= tileX && checkCircleX < tileX + 64) {
-                        penetration = tileY + 64 - position.Y;
-                        position.Y = tileY + 64 + radiusInt;
+                    if (checkCircleY > tileY + World.tileSize && checkCircleY <= tileY + World.tileSize + radiusInt && checkCircleX >= tileX && checkCircleX < tileX + World.tileSize) {
+                        penetration = tileY + World.tileSize - position.Y;
+                        position.Y = tileY + World.tileSize + radiusInt;
                         collision = true;
                         surfNormal = new Vector2(0.0f, 1.0f);
                         xCollision = Convert.ToInt32((checkX));
@@ -597,26 +597,26 @@ namespace Coral {
                             if (IsTileCollision(checkX - 1, checkY) || IsTileCollision(checkX, checkY - 1)) {
                                 continue;
                             }
-                            tileX = checkX * 64;
-                            tileY = checkY * 64;
+                            tileX = checkX * World.tileSize;
+                            tileY = checkY * World.tileSize;
                         } else if (i == 1) {
                             if (IsTileCollision(checkX + 1, checkY) || IsTileCollision(checkX, checkY - 1)) {
                                 continue;
                             }
-                            tileX = (checkX * 64) + 64;
-                            tileY = checkY * 64;
+                            tileX = (checkX * World.tileSize) + World.tileSize;
+                            tileY = checkY * World.tileSize;
                         } else if (i == 2) {
                             if (IsTileCollision(checkX - 1, checkY) || IsTileCollision(checkX, checkY + 1)) {
                                 continue;
                             }
-                            tileX = checkX * 64;
-                            tileY = (checkY * 64) + 64;
+                            tileX = checkX * World.tileSize;
+                            tileY = (checkY * World.tileSize) + World.tileSize;
                         } else if (i == 3) {
                             if (IsTileCollision(checkX + 1, checkY) || IsTileCollision(checkX, checkY + 1)) {
                                 continue;
                             }
-                            tileX = (checkX * 64) + 64;
-                            tileY = (checkY * 64) + 64;
+                            tileX = (checkX * World.tileSize) + World.tileSize;
+                            tileY = (checkY * World.tileSize) + World.tileSize;
                         }
 
                         Vector2 collisionPoint = new Vector2(checkCircleX - tileX, checkCircleY - tileY);
@@ -681,8 +681,8 @@ namespace Coral {
             bool collision = false;
 
             // look at any lines they're currently close to...
-            int x = ((int)position.X) / 64;
-            int y = ((int)position.Y) / 64;
+            int x = ((int)position.X) / World.tileSize;
+            int y = ((int)position.Y) / World.tileSize;
             Tile tile = World.GetTile(x, y);
             if (tile == null) {
                 return false;
@@ -798,8 +798,8 @@ namespace Coral {
             bool collision = false;
 
             // look at any lines they're currently close to...
-            int x = ((int)position.X) / 64;
-            int y = ((int)position.Y) / 64;
+            int x = ((int)position.X) / World.tileSize;
+            int y = ((int)position.Y) / World.tileSize;
             Tile tile = World.GetTile(x, y);
             if (tile == null) {
                 return false;

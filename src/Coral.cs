@@ -191,7 +191,7 @@ namespace Coral
 
             wallTrack = false;
             inWater = false;
-            Tile tile = World.GetTile((int)(position.X / 64), (int)(position.Y / 64));
+            Tile tile = World.GetTile((int)(position.X / World.tileSize), (int)(position.Y / World.tileSize));
             if (tile != null)
             {
                 if (tile.terrain == MapTerrain.WallTrack)
@@ -440,7 +440,7 @@ namespace Coral
                 // about 60 degrees of the tile centre.
                 if (index == 0 && tile.broken == false && tile.breakable == MapBreak.Dirt && World.player.steerDirection.LengthSquared() > 0.5f)
                 {
-                    Vector2 direction = new Vector2(x * 64 + 32, y * 64 + 32) - World.player.position;
+                    Vector2 direction = new Vector2(x * World.tileSize + 32, y * World.tileSize + 32) - World.player.position;
                     if (direction != Vector2.Zero)
                     {
                         direction.Normalize();

@@ -81,13 +81,13 @@ namespace Coral
             int a, b;
             Vector2 p;
 
-            a = (drawx - drawcx / 2) * 64;
-            b = (drawy - drawcy / 2) * 64;
+            a = (drawx - drawcx / 2) * World.tileSize;
+            b = (drawy - drawcy / 2) * World.tileSize;
             if (Editor.paintLine == LineType.None)
             {
                 // The brush rectangle uses the same centring as the paint loop. Its origin is the
                 // top-left tile: (drawx - drawcx/2) * 64.
-                Global.spriteBatch.Draw(Tex.selector, new Rectangle(a, b, drawcx * 64, drawcy * 64), new Rectangle(0, 0, 64, 64), Color.White, 0.0f, new Vector2(0.0f), SpriteEffects.None, 0.0f);
+                Global.spriteBatch.Draw(Tex.selector, new Rectangle(a, b, drawcx * World.tileSize, drawcy * World.tileSize), new Rectangle(0, 0, 64, 64), Color.White, 0.0f, new Vector2(0.0f), SpriteEffects.None, 0.0f);
             }
             else
             {
@@ -194,17 +194,17 @@ namespace Coral
                 }
                 // X and Y are clamped to width*64 inclusive, so drawx can equal World.width. Tile
                 // operations must keep their own bounds checks.
-                if (Editor.position.X >= World.width * 64)
+                if (Editor.position.X >= World.width * World.tileSize)
                 {
-                    Editor.position.X = World.width * 64;
+                    Editor.position.X = World.width * World.tileSize;
                 }
-                if (Editor.position.Y >= World.height * 64)
+                if (Editor.position.Y >= World.height * World.tileSize)
                 {
-                    Editor.position.Y = World.height * 64;
+                    Editor.position.Y = World.height * World.tileSize;
                 }
 
-                Editor.drawx = (int)(Editor.position.X / 64);
-                Editor.drawy = (int)(Editor.position.Y / 64);
+                Editor.drawx = (int)(Editor.position.X / World.tileSize);
+                Editor.drawy = (int)(Editor.position.Y / World.tileSize);
 
                 // The brush size is truncated and kept at least 1 so that the paint loops always
                 // cover at least one tile.

@@ -246,16 +246,16 @@ namespace Coral
                               3) == 0))
                         {
                             // Tiles are 64 pixels, so +32 centres the light on the tile.
-                            FireFlicker(x + y, new Vector2(x * 64 + 32,
-                                                           y * 64 + 32));
+                            FireFlicker(x + y, new Vector2(x * World.tileSize + 32,
+                                                           y * World.tileSize + 32));
                         }
                     }
 
                     if (tile.item == MapItem.PortalRed && tile.activated)
                     {
                         Global.spriteBatch.Draw(Tex.lightBasic,
-                                                new Rectangle(x * 64 + 32 - 400,
-                                                              y * 64 + 32 - 400,
+                                                new Rectangle(x * World.tileSize + 32 - 400,
+                                                              y * World.tileSize + 32 - 400,
                                                               800,
                                                               800),
                                                 new Color((byte)128, (byte)(128 - imageValue / 2), (byte)128, imageValue));
@@ -265,8 +265,8 @@ namespace Coral
                     if (tile.item == MapItem.PortalBlue && Profile.stats.spawnX == x && Profile.stats.spawnY == y)
                     {
                         Global.spriteBatch.Draw(Tex.lightBasic,
-                                                new Rectangle(x * 64 + 32 - 400,
-                                                              y * 64 + 32 - 400,
+                                                new Rectangle(x * World.tileSize + 32 - 400,
+                                                              y * World.tileSize + 32 - 400,
                                                               800,
                                                               800),
                                                 new Color((byte)0, (byte)128, (byte)255, imageValue));

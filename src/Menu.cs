@@ -584,8 +584,8 @@ namespace Coral
             }
 
             // Player tiles are 64 world units. A position of (1000, 260) is tile (15, 4).
-            x = (int)(World.player.position.X / 64);
-            y = (int)(World.player.position.Y / 64);
+            x = (int)(World.player.position.X / World.tileSize);
+            y = (int)(World.player.position.Y / World.tileSize);
 
             // flash is the absolute value of the lookup X scaled to 0..255. It gives a red marker
             // that pulses toward white. flashCycle steps by 10 degrees per draw, so one full cycle

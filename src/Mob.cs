@@ -479,8 +479,8 @@ namespace Coral
                 onGround = true;
                 if(type == MobType.Bubble && freezeEffect > 0.0f)
                 {
-                    int xTile = (int)(position.X / 64.0f);
-                    int yTile = (int)(position.Y / 64.0f);
+                    int xTile = (int)(position.X / World.tileSize);
+                    int yTile = (int)(position.Y / World.tileSize);
                     Tile tile;
                     if(World.GetTile(xTile, yTile + 1, out tile))
                     {
@@ -631,7 +631,7 @@ namespace Coral
                 {
                     // A random wander point up to 8 tiles (512 pixels) away on each axis. A new
                     // one is chosen every 6 seconds while no player is targeted.
-                    target.position = position + new Vector2((Global.random.Next(17) - 8) * 64.0f, (Global.random.Next(17) - 8) * 64.0f);
+                    target.position = position + new Vector2((Global.random.Next(17) - 8) * World.tileSize, (Global.random.Next(17) - 8) * World.tileSize);
                     targetTimer = 6.0f;
                 }
                 targetTimer -= Global.moveAmount;
@@ -710,7 +710,7 @@ namespace Coral
             {
                 if (targetTimer <= 0.0f)
                 {
-                    target.position = position + new Vector2((Global.random.Next(17) - 8) * 64.0f, (Global.random.Next(17) - 8) * 64.0f);
+                    target.position = position + new Vector2((Global.random.Next(17) - 8) * World.tileSize, (Global.random.Next(17) - 8) * World.tileSize);
                     targetTimer = 6.0f;
                 }
                 targetTimer -= Global.moveAmount;
@@ -768,7 +768,7 @@ namespace Coral
             {
                 if(targetTimer <= 0.0f)
                 {
-                    target.position = position + new Vector2((Global.random.Next(17) - 8) * 64.0f, (Global.random.Next(17) - 8) * 64.0f);
+                    target.position = position + new Vector2((Global.random.Next(17) - 8) * World.tileSize, (Global.random.Next(17) - 8) * World.tileSize);
                     targetTimer = 6.0f;
                 }
                 targetTimer -= Global.moveAmount;
@@ -1048,7 +1048,7 @@ namespace Coral
 
             // Skips the shot when the tile one step (64 pixels) ahead is solid, so the bullet does
             // not spawn inside a wall.
-            if(Collision.IsPointBlocked(position + drift * 64.0f))
+            if(Collision.IsPointBlocked(position + drift * World.tileSize))
             {
                 return;
             }
@@ -1100,7 +1100,7 @@ namespace Coral
                 World.FindClosestMapItem(position, out linkX, out linkY, MapItem.Switch);
                 World.FindClosestMapItem(position, out linkX2, out linkY2, MapItem.Switch2);
 
-                Vector2 lineCheck = position - new Vector2(linkX2 * 64 + 32, linkY2 * 64 + 32);
+                Vector2 lineCheck = position - new Vector2(linkX2 * World.tileSize + 32, linkY2 * World.tileSize + 32);
                 // A second switch farther than 384 pixels (6 tiles) away is not linked.
                 if (lineCheck.Length() > 384.0f)
                     linkX2 = -1;
@@ -1470,8 +1470,8 @@ namespace Coral
         public void CheckLocation()
         {
             Tile tile;
-            int xTile = (int)(position.X / 64.0f);
-            int yTile = (int)(position.Y / 64.0f);
+            int xTile = (int)(position.X / World.tileSize);
+            int yTile = (int)(position.Y / World.tileSize);
             inWater = false;
             wallTrack = false;
             if (World.GetTile(xTile, yTile, out tile))
@@ -1503,7 +1503,7 @@ namespace Coral
             {
                 // Despawns unlinked mobs more than 48 x 32 tiles (3072 x 2048 pixels) from the
                 // player. The stamp is 600 below the time stamped by a normal Deactivate.
-                if (Math.Abs(offset.X) > 48 * 64 || Math.Abs(offset.Y) > 32 * 64)
+                if (Math.Abs(offset.X) > 48 * World.tileSize || Math.Abs(offset.Y) > 32 * World.tileSize)
                 {
                     Deactivate(-600);
                 }

@@ -349,7 +349,7 @@ namespace Coral {
 
             // Removes particles that have fallen more than 256 below the world's bottom edge,
             // which is World.height * 64 (64 per tile row).
-            if (position.Y > World.height * 64 + 256) {
+            if (position.Y > World.height * World.tileSize + 256) {
                 active = false;
             }
 

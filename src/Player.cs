@@ -663,8 +663,8 @@ namespace Coral
                     seg.touchFlame--;
             }
 
-            int cellX = (int)(tail.segment[0].position.X / 64);
-            int cellY = (int)(tail.segment[0].position.Y / 64);
+            int cellX = (int)(tail.segment[0].position.X / World.tileSize);
+            int cellY = (int)(tail.segment[0].position.Y / World.tileSize);
             
             Camera.inWater = false;
             Tile tile;            
@@ -701,8 +701,8 @@ namespace Coral
             for (i = 0; i < tail.numSegment; i++)
             {
                 seg = tail.segment[i];
-                cellX = (int)(seg.position.X / 64);
-                cellY = (int)(seg.position.Y / 64);
+                cellX = (int)(seg.position.X / World.tileSize);
+                cellY = (int)(seg.position.Y / World.tileSize);
                 if (World.GetTile(cellX, cellY, out tile))
                 {
                     // An activated tile under this segment has nothing left to pick up; later
@@ -1282,8 +1282,8 @@ namespace Coral
         /// </summary>
         public void CheckActivation()
         {
-            int cellX = (int)(position.X / 64);
-            int cellY = (int)(position.Y / 64);
+            int cellX = (int)(position.X / World.tileSize);
+            int cellY = (int)(position.Y / World.tileSize);
 
             //search surrrounding
             for (int y = -3; y <= 3; y++)

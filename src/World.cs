@@ -1696,10 +1696,10 @@ namespace Coral
             Vector2 targetPosition;
             float distance2;
 
-            int minX = (int)(position.X / 64) - 12;
-            int minY = (int)(position.Y / 64) - 12;
-            int maxX = (int)(position.X / 64) + 12;
-            int maxY = (int)(position.Y / 64) + 12;
+            int minX = (int)(position.X / tileSize) - 12;
+            int minY = (int)(position.Y / tileSize) - 12;
+            int maxX = (int)(position.X / tileSize) + 12;
+            int maxY = (int)(position.Y / tileSize) + 12;
 
             if (minX < 0)
                 minX = 0;
@@ -2024,8 +2024,8 @@ namespace Coral
 
             cline.type = type;
             // These coordinates are in tile units and are scaled to pixels by 64.
-            cline.point1 = new Vector2(x1 * 64.0f, y1 * 64.0f);
-            cline.point2 = new Vector2(x2 * 64.0f, y2 * 64.0f);
+            cline.point1 = new Vector2(x1 * tileSize, y1 * tileSize);
+            cline.point2 = new Vector2(x2 * tileSize, y2 * tileSize);
             cline.Calc();
         }
 
@@ -2681,8 +2681,8 @@ namespace Coral
             int xx, yy;
             int x1, y1, x2, y2;
 
-            int mposx = (int)(World.player.position.X / 64.0f);
-            int mposy = (int)(World.player.position.Y / 64.0f);
+            int mposx = (int)(World.player.position.X / tileSize);
+            int mposy = (int)(World.player.position.Y / tileSize);
 
             x1 = mposx;
             y1 = mposy;
@@ -3012,7 +3012,7 @@ namespace Coral
 
                 direction.Normalize();
 
-                for (subDistance = 0; subDistance < distance + 64; subDistance += 64)
+                for (subDistance = 0; subDistance < distance + tileSize; subDistance += tileSize)
                 {
                     x = (int)pt.X / World.tileSize;
                     y = (int)pt.Y / World.tileSize;
@@ -3030,7 +3030,7 @@ namespace Coral
                         }
                     }
 
-                    pt += direction * 64;
+                    pt += direction * tileSize;
                 }
             }
         }
