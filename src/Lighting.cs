@@ -174,7 +174,7 @@ namespace Coral
                                               (byte)128,
                                               imageValue));
 
-            for (int i = 0; i < 256; i++)
+            for (int i = 0; i < World.maxMob; i++)
             {
                 var mob = World.mob[i];
 
@@ -201,7 +201,7 @@ namespace Coral
                 }
             }
 
-            for (int i = 0; i < 256; i++)
+            for (int i = 0; i < World.maxBullet; i++)
             {
                 var bullet = World.bullet[i];
 

@@ -326,7 +326,7 @@ namespace Coral
                 // The eight key slots are tinted with MapItem.Key1 + i, so the eight key items
                 // must be consecutive in MapItem. A missing key leaves a gap of 64 pixels, keeping
                 // every key in its own slot.
-                for (i = 0; i < 8; i++)
+                for (i = 0; i < Stats.maxKeys; i++)
                 {
                     if (Profile.stats.hasKey[i])
                     {

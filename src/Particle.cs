@@ -213,7 +213,7 @@ namespace Coral {
                 // Pool slots are filled in order, so the first null slot marks the end of the used
                 // range and stops the scan. Each slot is locked on its own, so spawning code only
                 // waits for the particle being updated, not for the whole pass.
-                for (int i = 0; i < 2048; i++) {
+                for (int i = 0; i < World.maxParticle; i++) {
                     lock (World.particleLocker[i]) {
                         if (World.particle[i] == null) {
                             break;
