@@ -1175,7 +1175,7 @@ namespace Coral
 
             if (Editor.menuActive == true)
             {
-                Global.spriteBatch.Draw(Tex.white, new Rectangle(0, 0, 1920, 1080), new Color(0, 0, 0, 128));
+                Global.spriteBatch.Draw(Tex.white, new Rectangle(0, 0, Camera.screenWidth, Camera.screenHeight), new Color(0, 0, 0, 128));
                 yo = 30;
                 scale = 0.75f;
             }

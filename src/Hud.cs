@@ -56,7 +56,7 @@ namespace Coral {
 					// Each hint is shown for 5 of its 10 seconds, then the bar stays blank until
 					// the step advances.
 					if (Hud.tutorialTimer <= 5.0f) {
-						Global.spriteBatch.Draw(Tex.tutorial, new Rectangle(0, Camera.titleArea.Bottom - height2, 1920, height2), new Rectangle(0, Hud.tutorialStep * 48, 1280, 48), Color.White);
+						Global.spriteBatch.Draw(Tex.tutorial, new Rectangle(0, Camera.titleArea.Bottom - height2, Camera.screenWidth, height2), new Rectangle(0, Hud.tutorialStep * 48, 1280, 48), Color.White);
 					}
 					Hud.tutorialTimer += Global.moveAmount;
 				}

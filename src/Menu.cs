@@ -800,7 +800,7 @@ namespace Coral
             float x;
             string text;
 
-            Global.spriteBatch.Draw(Tex.title, new Rectangle(0, 0, 1920, 1080), Color.White);
+            Global.spriteBatch.Draw(Tex.title, new Rectangle(0, 0, Camera.screenWidth, Camera.screenHeight), Color.White);
 
             x = 960;
 
@@ -1137,7 +1137,7 @@ namespace Coral
         /// </summary>
         public static void DrawStory()
         {
-            Global.spriteBatch.Draw(Tex.storyBackground, new Rectangle(0, 0, 1920, 1080), Color.White);
+            Global.spriteBatch.Draw(Tex.storyBackground, new Rectangle(0, 0, Camera.screenWidth, Camera.screenHeight), Color.White);
             int i;
             int total;
             float x, y;
