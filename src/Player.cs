@@ -146,15 +146,15 @@ namespace Coral
             if (tailSpikes > 0)
                 startIndex = 6;
 
-            float tileSize = 3f;
+            float spikeScale = 3f;
             for (i = startIndex; i < tail.numSegment; i++)
             {
                 seg = tail.segment[i];
                 Global.spriteBatch.Draw(
                 Tex.spikeAround,
                 new Rectangle((int)seg.position.X, (int)seg.position.Y,
-                    (int)(seg.radiusInt * tileSize),
-                    (int)(seg.radiusInt * tileSize)),
+                    (int)(seg.radiusInt * spikeScale),
+                    (int)(seg.radiusInt * spikeScale)),
                 null,
                 new Color(255, 255, 255, 255),
                 (45-seg.direction) * (float)Math.PI / 180.0f,
