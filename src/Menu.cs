@@ -531,7 +531,7 @@ namespace Coral
             int sx = Camera.titleArea.Left + 360 + 20+32;
             int sy = Camera.titleArea.Top+32;
             int size = Camera.titleArea.Height-80-64;
-            int x, y, color;
+            int x, y, legendX;
             Tile tile;
             Color v;
             Color vplayer;
@@ -645,13 +645,13 @@ namespace Coral
                 }
             }
 
-            // color is used here as the x position of the legend column, to the right of the map.
-            color = sx + size + 32;
-            Global.spriteBatch.Draw(Tex.white, new Rectangle(color+4, sy + 4,24,24), null, vplayer, 0, new Vector2(0, 0), SpriteEffects.None, 0.0f);
-            Global.spriteBatch.DrawString(Global.font1, "Player", new Vector2(color + 64, sy - 8), Color.White);
+            // The legend column stands to the right of the map.
+            legendX = sx + size + 32;
+            Global.spriteBatch.Draw(Tex.white, new Rectangle(legendX+4, sy + 4,24,24), null, vplayer, 0, new Vector2(0, 0), SpriteEffects.None, 0.0f);
+            Global.spriteBatch.DrawString(Global.font1, "Player", new Vector2(legendX + 64, sy - 8), Color.White);
 
-            Global.spriteBatch.Draw(Tex.marker, new Rectangle(color, sy + 64, 32,32), null, vobj, 0, new Vector2(0, 0), SpriteEffects.None, 0);
-            Global.spriteBatch.DrawString(Global.font1, "Objective", new Vector2(color + 64, sy +56), Color.White);
+            Global.spriteBatch.Draw(Tex.marker, new Rectangle(legendX, sy + 64, 32,32), null, vobj, 0, new Vector2(0, 0), SpriteEffects.None, 0);
+            Global.spriteBatch.DrawString(Global.font1, "Objective", new Vector2(legendX + 64, sy +56), Color.White);
         }
 
         /// <summary>
