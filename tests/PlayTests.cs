@@ -6,7 +6,8 @@ using Xunit;
 namespace Coral.Tests
 {
 	/// <summary>
-	/// The jobs of play, each through Player.Update and World.Update as the game loop calls them.
+	/// Play as the game loop runs it, through Player.Update and World.Update: the portal, the
+	/// trial key, death and respawn, night, the HUD, pause, the debug keys and the music.
 	/// </summary>
 	[Collection("Game")]
 	public class PlayTests
