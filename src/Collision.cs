@@ -405,10 +405,10 @@ namespace Coral {
             int checkCircleY = (int)position.Y;
 
             // handle negative numbers
-            int minX = (int)((position.X - radius)) / World.tileSize;
-            int minY = (int)((position.Y - radius)) / World.tileSize;
-            int maxX = (int)((position.X + radius)) / World.tileSize;
-            int maxY = (int)((position.Y + radius)) / World.tileSize;
+            int minX = (int)(position.X - radius) / World.tileSize;
+            int minY = (int)(position.Y - radius) / World.tileSize;
+            int maxX = (int)(position.X + radius) / World.tileSize;
+            int maxY = (int)(position.Y + radius) / World.tileSize;
             if (position.X - radius < 0.0f) {
                 minX--;
             }
@@ -479,8 +479,8 @@ namespace Coral {
                                 penetration = (radius + 32 - mag);
                                 position += collisionPoint * penetration;
                                 collision = true;	// collision!
-                                xCollision = Convert.ToInt32((checkX));
-                                yCollision = Convert.ToInt32((checkY));
+                                xCollision = checkX;
+                                yCollision = checkY;
                                 if (processSegment != null) {
                                     processSegment.ProcessTileCollision(checkX, checkY);
                                 }
@@ -517,8 +517,8 @@ namespace Coral {
                             if (triPoint.X != -1.0f) {
                                 if (CircleCollisionLine(ref position, radius, triPoint, tri2Point, surfNormal)) {
                                     collision = true;
-                                    xCollision = Convert.ToInt32((checkX));
-                                    yCollision = Convert.ToInt32((checkY));
+                                    xCollision = checkX;
+                                    yCollision = checkY;
                                     if (processSegment != null) {
                                         processSegment.ProcessTileCollision(checkX, checkY);
                                     }
@@ -536,8 +536,8 @@ namespace Coral {
                         position.X = tileX - radiusInt;
                         collision = true;
                         surfNormal = new Vector2((-1.0f), 0.0f);
-                        xCollision = Convert.ToInt32((checkX));
-                        yCollision = Convert.ToInt32((checkY));
+                        xCollision = checkX;
+                        yCollision = checkY;
                         if (processSegment != null) {
                             processSegment.ProcessTileCollision(checkX, checkY);
                         }
@@ -550,8 +550,8 @@ namespace Coral {
                         position.X = tileX + World.tileSize + radiusInt;
                         collision = true;
                         surfNormal = new Vector2(1.0f, 0.0f);
-                        xCollision = Convert.ToInt32((checkX));
-                        yCollision = Convert.ToInt32((checkY));
+                        xCollision = checkX;
+                        yCollision = checkY;
                         if (processSegment != null) {
                             processSegment.ProcessTileCollision(checkX, checkY);
                         }
@@ -564,8 +564,8 @@ namespace Coral {
                         position.Y = tileY - radiusInt;
                         collision = true;
                         surfNormal = new Vector2(0.0f, (-1.0f));
-                        xCollision = Convert.ToInt32((checkX));
-                        yCollision = Convert.ToInt32((checkY));
+                        xCollision = checkX;
+                        yCollision = checkY;
                         if (processSegment != null) {
                             processSegment.ProcessTileCollision(checkX, checkY);
                         }
@@ -578,8 +578,8 @@ namespace Coral {
                         position.Y = tileY + World.tileSize + radiusInt;
                         collision = true;
                         surfNormal = new Vector2(0.0f, 1.0f);
-                        xCollision = Convert.ToInt32((checkX));
-                        yCollision = Convert.ToInt32((checkY));
+                        xCollision = checkX;
+                        yCollision = checkY;
                         if (processSegment != null) {
                             processSegment.ProcessTileCollision(checkX, checkY);
                         }
@@ -634,8 +634,8 @@ namespace Coral {
                             penetration = radius - mag;
                             position += collisionPoint * penetration;
                             collision = true;	// collision!
-                            xCollision = Convert.ToInt32((checkX));
-                            yCollision = Convert.ToInt32((checkY));
+                            xCollision = checkX;
+                            yCollision = checkY;
                             if (processSegment != null) {
                                 processSegment.ProcessTileCollision(checkX, checkY);
                             }

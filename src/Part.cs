@@ -140,7 +140,7 @@ namespace Coral
 
 				// Adding 360 before the modulo keeps the index positive for angles down to -360;
 				// anything below that would index out of range.
-				position = anchorPosition + Global.angleLookup[(int)((realRotation + 360)) % 360] * defaultLength * scale;
+				position = anchorPosition + Global.angleLookup[(int)(realRotation + 360) % 360] * defaultLength * scale;
 
 				// A seekRotation of -1 means no target, so the part keeps its current angle.
 				if (seekRotation != -1)
