@@ -1322,7 +1322,7 @@ namespace Coral
             float x, y2;
             string t;
             Vector2 v;
-            bool flag;
+            bool wordEnds;
             float step;
             int cx = (int)(40 * scale);
             int cy = (int)(48 * scale);
@@ -1330,7 +1330,7 @@ namespace Coral
             j = text.Length;
 
             t = "";
-            flag = false;
+            wordEnds = false;
 
             x = left;
             y2 = y;
@@ -1392,7 +1392,7 @@ namespace Coral
                     // word gets drawn.
                     if (text[i] == ' ')
                     {
-                        flag = true;
+                        wordEnds = true;
                     }
                     else
                     {
@@ -1400,9 +1400,9 @@ namespace Coral
                     }
                 }
 
-                if (i == j - 1) flag = true;
+                if (i == j - 1) wordEnds = true;
 
-                if (flag)
+                if (wordEnds)
                 {
                     v = Global.font1.MeasureString(t) * scale;
 
@@ -1427,7 +1427,7 @@ namespace Coral
                     }
 
                     t = "";
-                    flag = false;
+                    wordEnds = false;
                 }
             }
         }
@@ -1443,7 +1443,7 @@ namespace Coral
             float x, y, y2;
             string t;
             Vector2 v;
-            bool flag;
+            bool wordEnds;
             float step;
             int cx = (int)(40 * scale);
             int cy = (int)(48 * scale);
@@ -1451,7 +1451,7 @@ namespace Coral
             j = text.Length;
 
             t = "";
-            flag = false;
+            wordEnds = false;
 
             x = left;
             y = top;
@@ -1511,7 +1511,7 @@ namespace Coral
                 {
                     if (text[i] == ' ')
                     {
-                        flag = true;
+                        wordEnds = true;
                     }
                     else
                     {
@@ -1519,9 +1519,9 @@ namespace Coral
                     }
                 }
 
-                if (i == j - 1) flag = true;
+                if (i == j - 1) wordEnds = true;
 
-                if (flag)
+                if (wordEnds)
                 {
                     v = Global.font1.MeasureString(t) * scale;
 
@@ -1546,7 +1546,7 @@ namespace Coral
                     }
 
                     t = "";
-                    flag = false;
+                    wordEnds = false;
                 }
             }
         }
