@@ -2375,7 +2375,7 @@ namespace Coral
         public static void ScanTile(int x, int y)
         {
             int i, j, angle;
-            bool tempbool = false;
+            bool scanAround = false;
 
             Tile atile = World.tile[x, y];
 
@@ -2466,7 +2466,7 @@ namespace Coral
                 if (amob == null)
                     return;
                 amob.type = MobType.Boulder;
-                tempbool = true;
+                scanAround = true;
             }
 
 
@@ -2635,7 +2635,7 @@ namespace Coral
                     }
                 }
 
-                tempbool = true;
+                scanAround = true;
             }
 
             if (atile.item == MapItem.Cannon)
@@ -2654,7 +2654,7 @@ namespace Coral
            
             // Boulders and gates also scan an 11x11 area around them, so nearby markers spawn in
             // the same frame.
-            if (tempbool)
+            if (scanAround)
             {
                 for (j = y - 5; j <= y + 5; j++)
                 {
