@@ -111,7 +111,7 @@ namespace Coral
             float atrigger, speed, mousescroll;
             Line line;
             Player player;
-            Vector2 vtemp;
+            Vector2 gridPoint;
 
             player = aplayer;
             lastGamePadState = player.lastGamePadState;
@@ -301,13 +301,13 @@ namespace Coral
                         }
                         else
                         {
-                            vtemp = Editor.GetGridPosition();
+                            gridPoint = Editor.GetGridPosition();
                             for (a = 0; a < World.numLine; a++)
                             {
                                 line = World.line[a];
                                 if (line.active == true)
                                 {
-                                    if (line.point1 == vtemp || line.point2 == vtemp)
+                                    if (line.point1 == gridPoint || line.point2 == gridPoint)
                                     {
                                         line.active = false;
                                         break;

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Media;
 #endregion
 namespace Coral {
 	static class Hud {
-		public static string tempString;
+		public static string debugText;
 		public static int tutorialStep;
 		public static float tutorialTimer;
 		static Hud() {
@@ -101,8 +101,8 @@ namespace Coral {
 			if (Global.editorMode) {
 				return;
 			}
-			tempString = string.Format("{0} {1} {2} {3}", Global.frames, World.GetActiveMobCount(), World.player.onGround, World.player.brake);
-			Global.spriteBatch.DrawString(Global.font1, tempString, new Vector2(50, 50), Color.White);
+			debugText = string.Format("{0} {1} {2} {3}", Global.frames, World.GetActiveMobCount(), World.player.onGround, World.player.brake);
+			Global.spriteBatch.DrawString(Global.font1, debugText, new Vector2(50, 50), Color.White);
 		}
 		public static void DrawProgressBar(int x, int y, int cx, int cy, Color color, float percent, byte alpha) {
 			// Clamped so the split widths below stay within 0 and cx.
