@@ -92,7 +92,7 @@ namespace Coral
 
 			frameTimer += moveAmount;
 
-			// Called once per update, moveAmount seems to be seconds per frame, so this rolls over
+			// Called once per update with moveAmount in seconds per frame, so this rolls over
 			// about once a second and keeps the leftover time.
 			if (frameTimer >= 1)
 			{
